@@ -8,6 +8,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
     using Maps.LoggingService;
     using Maps.Plugins.Interfaces;
     using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs;
+    using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
     using Maps.Plugins.Interfaces.Services.DialogService;
     using Maps.Plugins.ViewModels;
 

@@ -1,0 +1,21 @@
+// Stand-in for the microscope abstraction's instrument modes; names that the files spell in several ways are aliases.
+using System.ComponentModel;
+
+namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
+{
+    public enum InstrumentMode
+    {
+        Invalid,
+        Unknown = Invalid,
+        NONE = Invalid,
+        [Description("TEM")]
+        Tem,
+        TEM = Tem,
+        [Description("EFTEM")]
+        Eftem,
+        EFTEM = Eftem,
+        [Description("STEM")]
+        Stem,
+        STEM = Stem,
+    }
+}

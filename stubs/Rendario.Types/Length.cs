@@ -1,0 +1,78 @@
+// Stand-in for Rendario's length value: meters inside, formatted and parsed with an SI prefix.
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace Rendario.Types
+{
+    public enum LinearUnit
+    {
+        Meters,
+        Millimeters,
+        Micrometers,
+        Nanometers,
+    }
+
+    public class Length
+    {
+        private static readonly (string Symbol, double Factor)[] Prefixes = { ("m", 1), ("mm", 1e-3), ("µm", 1e-6), ("nm", 1e-9), ("pm", 1e-12) };
+
+        public Length(double meters)
+        {
+            RawValue = meters;
+        }
+
+        public Length(double value, LinearUnit unit)
+        {
+            RawValue = value * Factor(unit);
+        }
+
+        public Length(string text)
+        {
+            var match = Regex.Match(text ?? string.Empty, @"^\s*(\S+?)\s*(m|mm|um|µm|nm|pm)?\s*$");
+            if (!match.Success)
+            {
+                throw new FormatException($"'{text}' is not a length.");
+            }
+
+            string unit = match.Groups[2].Success ? match.Groups[2].Value.Replace("um", "µm") : "m";
+            RawValue = double.Parse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.CurrentCulture) * Array.Find(Prefixes, p => p.Symbol == unit).Factor;
+        }
+
+        public double RawValue { get; }
+
+        public double GetValue(LinearUnit unit) => RawValue / Factor(unit);
+
+        public override string ToString() => ToString("0.###");
+
+        public string ToString(string format)
+        {
+            var prefix = Array.Find(Prefixes, p => Math.Abs(RawValue) >= p.Factor * 0.9995) ;
+            if (prefix.Symbol == null)
+            {
+                prefix = RawValue == 0 ? Prefixes[0] : Prefixes[Prefixes.Length - 1];
+            }
+
+            return (RawValue / prefix.Factor).ToString(format, CultureInfo.CurrentCulture) + " " + prefix.Symbol;
+        }
+
+        public static bool operator <(Length a, Length b) => a.RawValue < b.RawValue;
+
+        public static bool operator >(Length a, Length b) => a.RawValue > b.RawValue;
+
+        public static bool operator <=(Length a, Length b) => a.RawValue <= b.RawValue;
+
+        public static bool operator >=(Length a, Length b) => a.RawValue >= b.RawValue;
+
+        private static double Factor(LinearUnit unit)
+        {
+            switch (unit)
+            {
+                case LinearUnit.Millimeters: return 1e-3;
+                case LinearUnit.Micrometers: return 1e-6;
+                case LinearUnit.Nanometers: return 1e-9;
+                default: return 1;
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the Maps host's service container: hands out the services registered with it.
+using System;
+using System.Collections.Generic;
+
+namespace Maps.Plugins.Interfaces
+{
+    public interface IServiceLocator
+    {
+        T GetService<T>();
+    }
+
+    public class ServiceLocator : Rendario.Applications.Perseus.Plugin.Interfaces.IServiceFactory
+    {
+        private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+        public ServiceLocator Register<T>(T service)
+        {
+            services[typeof(T)] = service;
+            return this;
+        }
+
+        public T GetService<T>() => services.TryGetValue(typeof(T), out var service) ? (T)service : throw new InvalidOperationException($"No {typeof(T).Name} is registered.");
+    }
+}
+
+namespace Rendario.Applications.Perseus.Plugin.Interfaces
+{
+    /// <summary>The older name of the host's service container.</summary>
+    public interface IServiceFactory : Maps.Plugins.Interfaces.IServiceLocator
+    {
+    }
+}

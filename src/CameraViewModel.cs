@@ -29,6 +29,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// <param name="e"></param>
         protected virtual void OnCameraChanged(object sender, EventArgs e)
         {
+            OnPropertyChanged(nameof(CameraName));
             OnPropertyChanged(nameof(IsSelected));
         }
 

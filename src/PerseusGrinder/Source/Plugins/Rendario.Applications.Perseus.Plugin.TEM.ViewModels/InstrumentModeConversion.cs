@@ -8,7 +8,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 {
     internal static class InstrumentModeConversion
     {
-        public static string ToDisplayString(InstrumentMode instrumentMode)
+        public static string ToDisplayString(this InstrumentMode instrumentMode)
         {
             if (instrumentMode == InstrumentMode.Invalid)
             {

@@ -5,3 +5,11 @@ namespace Maps.Plugins.Interfaces
     {
     }
 }
+
+namespace Rendario.Applications.Perseus.Plugin.Interfaces
+{
+    /// <summary>The older name of the host's plug-in description.</summary>
+    public interface IPluginDescriptor : Maps.Plugins.Interfaces.IPluginDescriptor
+    {
+    }
+}

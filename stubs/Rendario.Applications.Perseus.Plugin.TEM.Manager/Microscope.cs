@@ -11,6 +11,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         InstrumentMode InstrumentMode { get; }
 
         bool IsModeSupported(InstrumentMode mode);
+
+        IAcquisitionStem AcquisitionStem { get; }
+
+        bool IsTemModeAvailable { get; }
+
+        bool IsEftemModeAvailable { get; }
+
+        bool IsStemModeAvailable { get; }
     }
 
     public class Microscope : IMicroscope
@@ -32,5 +40,13 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         }
 
         public bool IsModeSupported(InstrumentMode mode) => SupportedModes.Contains(mode);
+
+        public IAcquisitionStem AcquisitionStem { get; } = new AcquisitionStem();
+
+        public bool IsTemModeAvailable => IsModeSupported(InstrumentMode.Tem);
+
+        public bool IsEftemModeAvailable => IsModeSupported(InstrumentMode.Eftem);
+
+        public bool IsStemModeAvailable => IsModeSupported(InstrumentMode.Stem);
     }
 }

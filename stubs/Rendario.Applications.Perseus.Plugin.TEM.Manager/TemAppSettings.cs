@@ -1,7 +1,40 @@
 // Stand-in for the plug-in back end's application settings, held in memory.
+using System.Collections.Generic;
+using Rendario.Applications.AutoFunctions.Datamodel;
+using Rendario.Applications.Perseus.Base.Types;
+
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
     public class TemAppSettings
     {
+        public static IEnumerable<ScanResolution> AvailableScanResolutionsForSnapshot { get; } = new List<ScanResolution>
+        {
+            new ScanResolution(512, 512), new ScanResolution(1024, 1024), new ScanResolution(2048, 2048), new ScanResolution(4096, 4096),
+        };
+
+        public static IList<ScanResolution> AvailableScanResolutionsForPreview { get; } = new List<ScanResolution>
+        {
+            new ScanResolution(256, 256), new ScanResolution(512, 512), new ScanResolution(1024, 1024),
+        };
+
+        public AcquisitionParametersTem SnapshotAcquisitionParameters { get; } = new AcquisitionParametersTem();
+
+        public AcquisitionParametersEftem SnapshotEftemAcquisitionParameters { get; } = new AcquisitionParametersEftem();
+
+        public AcquisitionParametersStem SnapshotStemAcquisitionParameters { get; } = new AcquisitionParametersStem();
+
+        public PreviewAcquisitionParameters PreviewAcquisitionParameters { get; } = new PreviewAcquisitionParameters();
+
+        public AutoEucentricParameters DefaultAutoEucentricParametersTem { get; set; } = new AutoEucentricParameters();
+
+        public AutoEucentricParameters DefaultAutoEucentricParametersEftem { get; set; } = new AutoEucentricParameters();
+
+        public AutoEucentricParameters DefaultAutoEucentricParametersStem { get; set; } = new AutoEucentricParameters();
+
+        public AutoFocusParameters DefaultAutoFocusParametersTem { get; set; } = new AutoFocusParameters();
+
+        public AutoFocusParameters DefaultAutoFocusParametersEftem { get; set; } = new AutoFocusParameters();
+
+        public AutoFocusParametersStem DefaultAutoFocusParametersStem { get; set; } = new AutoFocusParametersStem();
     }
 }

@@ -8,6 +8,7 @@ using Maps.Plugins.Interfaces;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Interfaces;
 using System;
+using Angle = Rendario.Applications.Perseus.Base.Types.Angle;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 {

@@ -1,0 +1,22 @@
+// Stand-in for the plug-in back end's STEM acquisition parameters; a value not stored is null.
+using Rendario.Applications.Perseus.Base.Types;
+
+namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
+{
+    public class AcquisitionParametersStem
+    {
+        /// <summary>Gets or sets the dwell time in seconds.</summary>
+        public double? DwellTime { get; set; }
+
+        public ScanResolution? Resolution { get; set; }
+
+        public string StemDetectorName { get; set; }
+
+        /// <summary>Gets or sets the detector; the older name of <see cref="StemDetectorName"/>.</summary>
+        public string DefaultStemDetectorName
+        {
+            get => StemDetectorName;
+            set => StemDetectorName = value;
+        }
+    }
+}

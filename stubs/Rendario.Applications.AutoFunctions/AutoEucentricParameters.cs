@@ -5,7 +5,7 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 {
     public class AutoEucentricParameters : INotifyPropertyChanged
     {
-        private int iterations = 3;
+        private int iterations;
 
         public AutoEucentricParameters()
         {

@@ -11,12 +11,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         /// <summary>Gets whether the stage corrects backlash, as read at the last refresh.</summary>
         public bool UsesBacklashCorrection { get; private set; }
 
-        public int RefreshCount { get; private set; }
-
         public void Refresh()
         {
             UsesBacklashCorrection = TemConfiguration.Current.MicroscopeSettings.UseStageBacklashCorrection;
-            RefreshCount++;
         }
     }
 }

@@ -305,9 +305,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             OnPropertyChanged(nameof(IsTEMValid));
             OnPropertyChanged(nameof(IsEFTEMValid));
 
-            IsDirty = false; // set isDirty to false when opening the settings window
-
             UpdateAutoFunctionTemplates();
+            IsDirty = false; // set isDirty to false when opening the settings window
             SubscribeDefaultAutoFunctionPropertyChanged();
         }
 

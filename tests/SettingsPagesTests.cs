@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.ViewModels;
+using Maps.Plugins.ViewModels.Interfaces;
+using Rendario.Applications.AutoFunctions.Datamodel;
+using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
+using Rendario.Applications.Perseus.Plugin.TEM.ViewModels;
+using Rendario.Types;
+using Xunit;
+
+namespace Tests
+{
+    public class SettingsPagesTests
+    {
+        private readonly Microscope microscope = new Microscope { InstrumentMode = InstrumentMode.Tem };
+        private readonly TemAppSettings settings = new TemAppSettings();
+        private readonly AutoFunctionsDefaultTemplatesModel templates = new AutoFunctionsDefaultTemplatesModel();
+        private readonly AutoFunctionTemplateSettings fast = Template("Fast", InstrumentMode.Tem);
+        private readonly AutoFunctionTemplateSettings fine = Template("Fine", InstrumentMode.Tem);
+        private readonly AutoFunctionTemplateSettings stemTemplate = Template("Probe", InstrumentMode.Stem);
+
+        public SettingsPagesTests()
+        {
+            TemConfiguration.Current = new TemConfiguration();
+            settings.SnapshotAcquisitionParameters.ExposureTime = 0.5;
+            settings.SnapshotEftemAcquisitionParameters.ExposureTime = 1;
+            settings.SnapshotStemAcquisitionParameters.DwellTime = 2e-6;
+            settings.SnapshotStemAcquisitionParameters.Resolution = new ScanResolution(1024, 1024);
+            settings.SnapshotStemAcquisitionParameters.StemDetectorName = "HAADF";
+            microscope.AcquisitionStem.CurrentAvailableStemDetectorNames.Add("HAADF");
+            microscope.AcquisitionStem.CurrentAvailableStemDetectorNames.Add("BF");
+            templates.SetTemplates(InstrumentMode.Tem, fast, fine);
+            templates.SetTemplates(InstrumentMode.Stem, stemTemplate);
+            templates.SelectedTemplatesTem.AutoFocusTemplateSettings = fine;
+        }
+
+        private static AutoFunctionTemplateSettings Template(string name, InstrumentMode mode) => new AutoFunctionTemplateSettings(name, Guid.NewGuid(), mode, null);
+
+        private AcquisitionSettingsViewModel ImportedAcquisitionPage()
+        {
+            var page = new AcquisitionSettingsViewModel(settings, microscope, templates);
+            page.ImportSettings();
+            return page;
+        }
+
+        [Fact]
+        public void MicroscopePageEditsACopyImportRevertsItAndApplySavesReloadsAndRefreshesTheStage()
+        {
+            var stage = new Stage();
+            var page = new MicroscopeSettingsViewModel(stage);
+            page.UseBacklashCorrection = true;
+            page.ImportSettings();
+            Assert.False(page.UseBacklashCorrection);
+            Assert.False(page.IsDirty);
+
+            page.UseBacklashCorrection = true;
+            page.IgnoreAutoFunctionErrors = true;
+            page.AutoFunctionErrorDialogTimeout = 30;
+            page.StemScanOrientationCorrection = "1.5";
+            page.StageAxisAngleCorrection = "-2";
+            page.BeamBlankerUnblankSettingTime = new Dwell(500, TimeUnit.Milliseconds);
+            var saved = TemConfiguration.Current.MicroscopeSettings;
+            Assert.True(page.IsDirty);
+            Assert.False(saved.UseStageBacklashCorrection);
+
+            Assert.Equal(ApplySettingsResult.Applied, page.Apply());
+            Assert.False(page.IsDirty);
+            Assert.True(saved.IgnoreAutoFunctionErrors);
+            Assert.Equal(30, saved.AutoFunctionErrorDialogTimeout);
+            Assert.Equal(1.5, saved.StemScanOrientationCorrection.Degrees, 9);
+            Assert.Equal(-2, saved.StageAxisAngleCorrection.Degrees, 9);
+            Assert.Equal(0.5, saved.BeamBlankerUnblankSettingTime, 9);
+            Assert.True(stage.UsesBacklashCorrection);
+        }
+
+        [Theory]
+        [InlineData("orientation", "", "The scan orientation is required.")]
+        [InlineData("orientation", "abc", "Input is not valid.")]
+        [InlineData("axis", "", "The stage axis angle is required.")]
+        [InlineData("axis", "abc", "Input is not valid.")]
+        [InlineData("axis", "5.5", "The stage axis angle must be between -5 and 5 degrees.")]
+        [InlineData("unblank", "0.05", "The beam blanker unblank setting time must be between 0.1 and 30 seconds.")]
+        [InlineData("unblank", "31", "The beam blanker unblank setting time must be between 0.1 and 30 seconds.")]
+        public void MicroscopePageRejectsInputWithItsMessageAndTurnsInvalid(string field, string text, string message)
+        {
+            var page = new MicroscopeSettingsViewModel(new Stage());
+            Action set = field switch
+            {
+                "orientation" => () => page.StemScanOrientationCorrection = text,
+                "axis" => () => page.StageAxisAngleCorrection = text,
+                _ => () => page.BeamBlankerUnblankSettingTime = new Dwell(double.Parse(text, CultureInfo.InvariantCulture), TimeUnit.Seconds),
+            };
+
+            Assert.Equal(message, Assert.Throws<ValidationException>(set).Message);
+            Assert.False(page.IsValid);
+        }
+
+        [Fact]
+        public void AcquisitionPageImportsEditsAndAppliesValuesParameterSetsAndTemplates()
+        {
+            var page = ImportedAcquisitionPage();
+            Assert.Equal(500, page.ExposureTime.GetValue(TimeUnit.Milliseconds), 9);
+            Assert.Equal(new ScanResolution(1024, 1024), page.SelectedScanResolutionStem.Resolution);
+            Assert.Equal("HAADF", page.SelectedStemDetector);
+            Assert.Equal(new Guid[] { Guid.Empty, fast.Guid, fine.Guid }, page.TemTemplates.Select(t => t.Guid));
+            Assert.Same(fine, page.SelectedAutoFocusTemplateTem);
+            Assert.Equal(Guid.Empty, page.SelectedAutoEucentricTemplateStem.Guid);
+
+            page.ExposureTime = new Dwell(200, TimeUnit.Milliseconds);
+            page.ExposureTimeEftem = new Dwell(2, TimeUnit.Seconds);
+            page.DwellTime = new Dwell(5, TimeUnit.Microseconds);
+            page.SelectedScanResolutionStem = new ScanResolutionDisplay(new ScanResolution(2048, 2048));
+            page.SelectedStemDetector = "BF";
+            page.AutoFocusParametersTem.Iterations = 7;
+            page.SelectedAutoFocusTemplateTem = page.TemTemplates[0];
+            page.SelectedAutoEucentricTemplateStem = stemTemplate;
+
+            Assert.Equal(ApplySettingsResult.Success, page.Apply());
+            Assert.False(page.IsDirty);
+            Assert.Equal(0.2, settings.SnapshotAcquisitionParameters.ExposureTime.Value, 9);
+            Assert.Equal(2, settings.SnapshotEftemAcquisitionParameters.ExposureTime.Value, 9);
+            Assert.Equal(5e-6, settings.SnapshotStemAcquisitionParameters.DwellTime.Value, 12);
+            Assert.Equal(new ScanResolution(2048, 2048), settings.SnapshotStemAcquisitionParameters.Resolution);
+            Assert.Equal("BF", settings.SnapshotStemAcquisitionParameters.StemDetectorName);
+            Assert.Equal(7, settings.DefaultAutoFocusParametersTem.Iterations);
+            Assert.Null(templates.GetSavedTemplates(InstrumentMode.Tem).AutoFocusTemplateSettings);
+            Assert.Same(stemTemplate, templates.GetSavedTemplates(InstrumentMode.Stem).AutoEucentricTemplateSettings);
+        }
+
+        [Fact]
+        public void AcquisitionPageIsCleanAfterImportUntilAParameterSetChanges()
+        {
+            var page = ImportedAcquisitionPage();
+            Assert.False(page.IsDirty);
+
+            page.AutoFocusParametersStem.FocusMethod = FocusAdjustmentMethod.SigmaBased;
+            Assert.True(page.IsDirty);
+        }
+
+        [Fact]
+        public void AcquisitionPageFollowsTheMicroscopeAndTheTemplateModel()
+        {
+            settings.SnapshotStemAcquisitionParameters.StemDetectorName = "DF4";
+            var page = ImportedAcquisitionPage();
+            Assert.Equal("HAADF", page.SelectedStemDetector);
+
+            microscope.InstrumentMode = InstrumentMode.Stem;
+            Assert.Equal(1, page.SelectedTabIndex);
+            microscope.InstrumentMode = InstrumentMode.Eftem;
+            Assert.Equal(0, page.SelectedTabIndex);
+
+            var added = Template("Added", InstrumentMode.Eftem);
+            templates.SetTemplates(InstrumentMode.Eftem, added);
+            Assert.Equal(new[] { Guid.Empty, added.Guid }, page.EftemTemplates.Select(t => t.Guid));
+        }
+
+        [Theory]
+        [InlineData("tem", "The exposure time is required.")]
+        [InlineData("eftem", "The exposure time is required.")]
+        [InlineData("dwell", "The dwell time is required.")]
+        [InlineData("resolution", "The scan resolution is required.")]
+        public void AcquisitionPageTurnsAModeInvalidWhenItsStoredValueIsMissing(string value, string message)
+        {
+            var page = ImportedAcquisitionPage();
+            var cases = new Dictionary<string, (Action Clear, Func<object> Read, Func<bool> ModeValid)>
+            {
+                ["tem"] = (() => settings.SnapshotAcquisitionParameters.ExposureTime = null, () => page.ExposureTime, () => page.IsTEMValid),
+                ["eftem"] = (() => settings.SnapshotEftemAcquisitionParameters.ExposureTime = null, () => page.ExposureTimeEftem, () => page.IsEFTEMValid),
+                ["dwell"] = (() => settings.SnapshotStemAcquisitionParameters.DwellTime = null, () => page.DwellTime, () => page.IsSTEMValid),
+                ["resolution"] = (() => settings.SnapshotStemAcquisitionParameters.Resolution = null, () => page.SelectedScanResolutionStem, () => page.IsSTEMValid),
+            };
+
+            cases[value].Clear();
+            Assert.Equal(message, Assert.Throws<InvalidOperationException>(cases[value].Read).Message);
+            Assert.False(cases[value].ModeValid());
+            Assert.False(page.IsValid);
+        }
+
+        [Fact]
+        public void AcquisitionPageRejectsAnEmptyTimeAndTurnsItsModeInvalid()
+        {
+            var page = ImportedAcquisitionPage();
+            Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.ExposureTime = null).Message);
+            Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.ExposureTimeEftem = null).Message);
+            Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.DwellTime = null).Message);
+            Assert.False(page.IsTEMValid || page.IsEFTEMValid || page.IsSTEMValid);
+        }
+
+        [Fact]
+        public void SnapshotPageImportsEditsAndAppliesTheSnapshotValues()
+        {
+            var page = new SnapshotSettingsViewModel(settings, microscope);
+            page.ImportSettings();
+            Assert.Equal(2, page.DwellTime.GetValue(TimeUnit.Microseconds), 9);
+
+            page.ExposureTime = new Dwell(0.1, TimeUnit.Seconds);
+            page.ExposureTimeEftem = new Dwell(300, TimeUnit.Milliseconds);
+            page.DwellTime = new Dwell(1, TimeUnit.Microseconds);
+            page.SelectedScanResolutionStem = page.AvailableScanResolutions.Last();
+            page.SelectedStemDetector = "BF";
+            Assert.True(page.IsDirty);
+
+            Assert.Equal(ApplySettingsResult.Applied, page.Apply());
+            Assert.False(page.IsDirty);
+            Assert.Equal(0.1, settings.SnapshotAcquisitionParameters.ExposureTime.Value, 9);
+            Assert.Equal(0.3, settings.SnapshotEftemAcquisitionParameters.ExposureTime.Value, 9);
+            Assert.Equal(1e-6, settings.SnapshotStemAcquisitionParameters.DwellTime.Value, 12);
+            Assert.Equal(new ScanResolution(4096, 4096), settings.SnapshotStemAcquisitionParameters.Resolution);
+            Assert.Equal("BF", settings.SnapshotStemAcquisitionParameters.StemDetectorName);
+        }
+
+        [Fact]
+        public void SnapshotPageChecksMissingStoredValuesAndEmptyInput()
+        {
+            var page = new SnapshotSettingsViewModel(settings, microscope);
+            page.ImportSettings();
+            settings.SnapshotStemAcquisitionParameters.DwellTime = null;
+            Assert.Equal("Dwell time is required.", Assert.Throws<InvalidOperationException>(() => page.DwellTime).Message);
+            Assert.False(page.IsSTEMValid);
+            Assert.Equal("Input was not valid.", Assert.Throws<ValidationException>(() => page.ExposureTime = null).Message);
+            Assert.False(page.IsTEMValid);
+            Assert.True(page.IsEFTEMValid);
+            Assert.False(page.IsValid);
+        }
+
+        [Fact]
+        public void PreviewSettingsReadAndWriteThePreviewParameters()
+        {
+            settings.PreviewAcquisitionParameters.ExposureTime = 0.1;
+            settings.PreviewAcquisitionParameters.Resolution = new ScanResolution(512, 512);
+            var page = new PreviewSettingsViewModel(null, new ServiceLocator(), settings, null);
+            Assert.Equal(0.1, page.ExposureTime);
+            Assert.Equal(new ScanResolution(512, 512), page.SelectedScanResolution);
+            Assert.Same(TemAppSettings.AvailableScanResolutionsForPreview, page.AvailableScanResolutions);
+
+            page.ExposureTime = 0.25;
+            page.SelectedScanResolution = page.AvailableScanResolutions[2];
+            Assert.Equal(0.25, settings.PreviewAcquisitionParameters.ExposureTime);
+            Assert.Equal(new ScanResolution(1024, 1024), settings.PreviewAcquisitionParameters.Resolution);
+        }
+    }
+}

@@ -1,5 +1,27 @@
-// Stand-in for the Maps host's layers: plain objects holding what the caller sets.
+// Stand-in for the Maps host's layers and tiles: plain objects holding what the caller sets.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Maps.Plugins.DataTypes;
+using Rendario.Applications.Perseus.Interfaces;
+
+namespace Maps.Plugins.DataTypes
+{
+    [Flags]
+    public enum LayerPermission
+    {
+        None = 0,
+        Show = 1,
+    }
+}
+
+namespace Rendario.Applications.Perseus.Interfaces
+{
+    public interface IPerseusLayer
+    {
+        bool Visible { get; }
+    }
+}
 
 namespace Maps.Plugins.Interfaces
 {
@@ -8,20 +30,119 @@ namespace Maps.Plugins.Interfaces
         Guid Guid { get; }
 
         string DisplayName { get; }
+
+        LayerPermission Permissions { get; }
+    }
+
+    public interface ITile
+    {
+        bool Queued { get; set; }
+    }
+
+    public interface IChannelDefinition
+    {
+        string DisplayName { get; }
     }
 
     public interface ITileLayer : ILayer
     {
+        uint Columns { get; }
+
+        uint Rows { get; }
+
+        /// <summary>Gets the overlap of neighbouring tiles, in percent.</summary>
+        double HorizontalOverlap { get; }
+
+        double VerticalOverlap { get; }
+
+        bool HasAcquiredTiles { get; }
+
+        bool AllTilesAreAcquired { get; }
+
+        IList<IChannelDefinition> ChannelDefinitions { get; }
+
+        Rendario.Types.Angle ScanRotation { get; }
+
+        Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; }
+
+        ITile[,] Tiles { get; }
     }
 
-    public class Layer : ILayer
+    public class Layer : ILayer, IPerseusLayer
     {
         public Guid Guid { get; set; } = Guid.NewGuid();
 
+        public string DisplayName { get; set; } = "Layer";
+
+        public LayerPermission Permissions { get; set; } = LayerPermission.Show;
+
+        public bool Visible { get; set; } = true;
+    }
+
+    public class GroupLayer : Layer
+    {
+        public List<ILayer> Children { get; } = new List<ILayer>();
+    }
+
+    public class Tile : ITile
+    {
+        public bool Queued { get; set; }
+
+        public bool Acquired { get; set; }
+    }
+
+    public class ChannelDefinition : IChannelDefinition
+    {
         public string DisplayName { get; set; }
     }
 
     public class TileLayer : Layer, ITileLayer
     {
+        public TileLayer(uint columns = 1, uint rows = 1)
+        {
+            Resize(columns, rows);
+        }
+
+        public uint Columns { get; private set; }
+
+        public uint Rows { get; private set; }
+
+        public double HorizontalOverlap { get; set; } = 10;
+
+        public double VerticalOverlap { get; set; } = 10;
+
+        public bool HasAcquiredTiles => Tiles.Cast<Tile>().Any(t => t.Acquired);
+
+        public bool AllTilesAreAcquired => Tiles.Cast<Tile>().All(t => t.Acquired);
+
+        public IList<IChannelDefinition> ChannelDefinitions { get; } = new List<IChannelDefinition>();
+
+        public Rendario.Types.Angle ScanRotation { get; set; } = new Rendario.Types.Angle(0, Rendario.Types.AngleUnit.Radians);
+
+        public Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; set; }
+
+        public ITile[,] Tiles { get; private set; }
+
+        public void Resize(uint columns, uint rows)
+        {
+            Columns = columns;
+            Rows = rows;
+            Tiles = new ITile[columns, rows];
+            for (int column = 0; column < columns; column++)
+            {
+                for (int row = 0; row < rows; row++)
+                {
+                    Tiles[column, row] = new Tile();
+                }
+            }
+        }
+
+        public void AcquireAll()
+        {
+            foreach (Tile tile in Tiles)
+            {
+                tile.Acquired = true;
+            }
+        }
     }
 }

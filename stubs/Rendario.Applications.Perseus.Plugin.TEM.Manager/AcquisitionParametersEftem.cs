@@ -1,9 +1,7 @@
-// Stand-in for the plug-in back end's EFTEM acquisition parameters; a value not stored is null.
+// Stand-in for the plug-in back end's EFTEM acquisition parameters: the TEM ones, taken with the energy filter.
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
-    public class AcquisitionParametersEftem
+    public class AcquisitionParametersEftem : AcquisitionParametersTem
     {
-        /// <summary>Gets or sets the exposure time in seconds.</summary>
-        public double? ExposureTime { get; set; }
     }
 }

@@ -3,12 +3,19 @@ using Rendario.Applications.Perseus.Base.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
-    public class AcquisitionParametersStem
+    public interface IAcquisitionParametersStem : ITemAcquisitionParameters
+    {
+    }
+
+    public class AcquisitionParametersStem : IAcquisitionParametersStem
     {
         /// <summary>Gets or sets the dwell time in seconds.</summary>
         public double? DwellTime { get; set; }
 
         public ScanResolution? Resolution { get; set; }
+
+        /// <summary>Gets or sets the scan field of view in meters.</summary>
+        public double? ScanFieldOfView { get; set; }
 
         public string StemDetectorName { get; set; }
 
@@ -17,6 +24,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         {
             get => StemDetectorName;
             set => StemDetectorName = value;
+        }
+
+        public void CopyFrom(AcquisitionParametersStem other)
+        {
+            DwellTime = other.DwellTime;
+            Resolution = other.Resolution;
+            ScanFieldOfView = other.ScanFieldOfView;
+            StemDetectorName = other.StemDetectorName;
         }
     }
 }

@@ -30,13 +30,16 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
         SelectedAutoFunctionTemplates SelectedTemplatesStem { get; }
 
         void Save();
+
+        /// <summary>Replaces the selection with the one last saved.</summary>
+        void Load();
     }
 
     public class AutoFunctionsDefaultTemplatesModel : IAutoFunctionsDefaultTemplatesModel
     {
         private static readonly InstrumentMode[] Modes = { InstrumentMode.Tem, InstrumentMode.Eftem, InstrumentMode.Stem };
         private readonly Dictionary<InstrumentMode, List<AutoFunctionTemplateSettings>> templates = Modes.ToDictionary(m => m, m => new List<AutoFunctionTemplateSettings>());
-        private readonly Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selected = Modes.ToDictionary(m => m, m => new SelectedAutoFunctionTemplates());
+        private Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selected = Modes.ToDictionary(m => m, m => new SelectedAutoFunctionTemplates());
         private Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> saved = Modes.ToDictionary(m => m, m => new SelectedAutoFunctionTemplates());
 
         public event EventHandler AvailableAutoFunctionTemplatesChanged;
@@ -63,9 +66,13 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
         /// <summary>Gets the selection of a mode as last saved.</summary>
         public SelectedAutoFunctionTemplates GetSavedTemplates(InstrumentMode mode) => saved[mode];
 
-        public void Save()
+        public void Save() => saved = Copy(selected);
+
+        public void Load() => selected = Copy(saved);
+
+        private static Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> Copy(Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selection)
         {
-            saved = selected.ToDictionary(p => p.Key, p => new SelectedAutoFunctionTemplates
+            return selection.ToDictionary(p => p.Key, p => new SelectedAutoFunctionTemplates
             {
                 AutoFocusTemplateSettings = p.Value.AutoFocusTemplateSettings,
                 AutoEucentricTemplateSettings = p.Value.AutoEucentricTemplateSettings,

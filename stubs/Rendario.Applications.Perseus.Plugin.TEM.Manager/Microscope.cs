@@ -1,6 +1,10 @@
-// Stand-in for the microscope (a device): holds its state and raises its events when that state changes.
+// Stand-in for the microscope (a device): holds its state, raises its events when that state changes, and runs its auto-function routines.
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using Rendario.Applications.Common.Tasks;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
 {
@@ -8,9 +12,21 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
     {
         event EventHandler InstrumentModeChanged;
 
+        event EventHandler IsConnectedChanged;
+
+        event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricTemEftemExecutionStatusChanged;
+
+        event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricStemExecutionStatusChanged;
+
         InstrumentMode InstrumentMode { get; }
 
-        bool IsModeSupported(InstrumentMode mode);
+        bool IsConnected { get; }
+
+        IColumn Column { get; }
+
+        IAcquisitionTem AcquisitionTem { get; }
+
+        IAcquisitionTem AcquisitionEftem { get; }
 
         IAcquisitionStem AcquisitionStem { get; }
 
@@ -19,13 +35,27 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         bool IsEftemModeAvailable { get; }
 
         bool IsStemModeAvailable { get; }
+
+        bool IsModeSupported(InstrumentMode mode);
+
+        void OpenColumnValves();
+
+        /// <summary>Runs the auto-eucentric routine of the mode at the current position, reporting its status as it goes.</summary>
+        IAutoFunctionTaskResult RunAutoEucentric(InstrumentMode mode, CancellationToken cancellationToken);
     }
 
     public class Microscope : IMicroscope
     {
         private InstrumentMode instrumentMode;
+        private bool isConnected = true;
 
         public event EventHandler InstrumentModeChanged;
+
+        public event EventHandler IsConnectedChanged;
+
+        public event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricTemEftemExecutionStatusChanged;
+
+        public event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricStemExecutionStatusChanged;
 
         public HashSet<InstrumentMode> SupportedModes { get; } = new HashSet<InstrumentMode> { InstrumentMode.Tem, InstrumentMode.Eftem, InstrumentMode.Stem };
 
@@ -39,7 +69,21 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
             }
         }
 
-        public bool IsModeSupported(InstrumentMode mode) => SupportedModes.Contains(mode);
+        public bool IsConnected
+        {
+            get => isConnected;
+            set
+            {
+                isConnected = value;
+                IsConnectedChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public IColumn Column { get; } = new Column();
+
+        public IAcquisitionTem AcquisitionTem { get; } = new AcquisitionTem();
+
+        public IAcquisitionTem AcquisitionEftem { get; } = new AcquisitionTem();
 
         public IAcquisitionStem AcquisitionStem { get; } = new AcquisitionStem();
 
@@ -48,5 +92,31 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         public bool IsEftemModeAvailable => IsModeSupported(InstrumentMode.Eftem);
 
         public bool IsStemModeAvailable => IsModeSupported(InstrumentMode.Stem);
+
+        /// <summary>Gets or sets why the next auto-eucentric routine fails; null lets it complete.</summary>
+        public string AutoEucentricFailure { get; set; }
+
+        public bool IsModeSupported(InstrumentMode mode) => SupportedModes.Contains(mode);
+
+        public void OpenColumnValves() => Column.OpenColumnValves();
+
+        public IAutoFunctionTaskResult RunAutoEucentric(InstrumentMode mode, CancellationToken cancellationToken)
+        {
+            var statusChanged = mode == InstrumentMode.Stem ? AutoEucentricStemExecutionStatusChanged : AutoEucentricTemEftemExecutionStatusChanged;
+            void Report(TaskExecutionStatus status) => statusChanged?.Invoke(this, new EventArgs<TaskExecutionStatus>(status));
+
+            Report(TaskExecutionStatus.Running);
+            if (cancellationToken.IsCancellationRequested)
+            {
+                Report(TaskExecutionStatus.Pausing);
+                Report(TaskExecutionStatus.Aborted);
+                return new AutoFunctionTaskResult(TaskState.Canceled, "Auto eucentric was stopped.");
+            }
+
+            Report(TaskExecutionStatus.Completed);
+            return AutoEucentricFailure == null
+                ? new AutoFunctionTaskResult(TaskState.Completed, "Auto eucentric completed.")
+                : new AutoFunctionTaskResult(TaskState.Failed, AutoEucentricFailure);
+        }
     }
 }

@@ -5,7 +5,7 @@ using Rendario.Applications.Perseus.Base.Types;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
-    public class TemAppSettings
+    public class TemAppSettings : ITemAppSettings
     {
         public static IEnumerable<ScanResolution> AvailableScanResolutionsForSnapshot { get; } = new List<ScanResolution>
         {

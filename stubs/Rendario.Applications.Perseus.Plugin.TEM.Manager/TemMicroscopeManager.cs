@@ -1,7 +1,112 @@
-// Stand-in for the plug-in back end's microscope manager, the host's access to the microscope (a device).
+// Stand-in for the plug-in back end's microscope manager, the host's access to the microscope (a device): holds the stage and
+// field of view, copies settings between tile sets and the microscope, and writes a blank image file for a grab.
+using System;
+using System.IO;
+using Maps.Plugins.Interfaces;
+using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
+
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
-    public interface ITemMicroscopeManager : Maps.Plugins.Interfaces.IMicroscopeManager
+    public interface ITemMicroscopeManager : IMicroscopeManager
     {
+    }
+
+    public class TemMicroscopeManager : ITemMicroscopeManager
+    {
+        private readonly Microscope microscope;
+        private readonly TemTileLayerManager tileLayers;
+
+        public TemMicroscopeManager(Microscope microscope, TemTileLayerManager tileLayers)
+        {
+            this.microscope = microscope;
+            this.tileLayers = tileLayers;
+            microscope.IsConnectedChanged += (sender, e) => IsConnectedChanged?.Invoke(this, e);
+        }
+
+        public event EventHandler IsConnectedChanged;
+
+        public bool IsConnected => microscope.IsConnected;
+
+        public StagePosition CurrentStagePosition { get; set; } = new StagePosition(0, 0, 0);
+
+        public double Hfw { get; set; } = 10e-6;
+
+        public Rendario.Types.Angle ScanRotation { get; set; } = new Rendario.Types.Angle(0, Rendario.Types.AngleUnit.Radians);
+
+        public Fov CurrentFov => new Fov(CurrentStagePosition.X, CurrentStagePosition.Y, Hfw, Hfw, ScanRotation);
+
+        public string GrabImage(object lockKey, IAcquisitionParameters parameters)
+        {
+            CheckConnected();
+            var resolution = (parameters as AcquisitionParametersTem)?.Resolution ?? (parameters as AcquisitionParametersStem)?.Resolution ?? new ScanResolution(512, 512);
+            string path = Path.Combine(Path.GetTempPath(), $"grab_{Guid.NewGuid():N}.pgm");
+            using (var file = File.Create(path))
+            {
+                byte[] header = System.Text.Encoding.ASCII.GetBytes($"P5\n{resolution.Width} {resolution.Height}\n255\n");
+                file.Write(header, 0, header.Length);
+                file.SetLength(header.Length + ((long)resolution.Width * resolution.Height));
+            }
+
+            return path;
+        }
+
+        public void ApplyTileSetDefinition(object sender, ITileLayer tileLayer)
+        {
+            CheckConnected();
+            var (parameters, mode) = tileLayers.GetTileLayerParametersWithMode(tileLayer);
+            microscope.InstrumentMode = mode;
+            if (parameters is AcquisitionParametersTem tem)
+            {
+                var acquisition = Acquisition(mode);
+                acquisition.CurrentCamera = tem.CameraName;
+                acquisition.CurrentMagnification = tem.Magnification == null ? acquisition.CurrentMagnification
+                    : new MagnificationTem(-1, tem.Magnification.Value, tem.MagnificationMode ?? acquisition.CurrentMagnification.MagnificationMode);
+            }
+            else if (parameters is AcquisitionParametersStem stem)
+            {
+                Hfw = stem.ScanFieldOfView ?? Hfw;
+            }
+            else
+            {
+                throw new InvalidOperationException($"{tileLayer.DisplayName} is not a tile set of the TEM plug-in.");
+            }
+        }
+
+        public void ApplyMicroscopeSettings(ITileLayer tileLayer)
+        {
+            CheckConnected();
+            if (tileLayer.HasAcquiredTiles)
+            {
+                throw new InvalidOperationException($"{tileLayer.DisplayName} has acquired tiles.");
+            }
+
+            var (parameters, mode) = tileLayers.GetTileLayerParametersWithMode(tileLayer);
+            if (parameters is AcquisitionParametersTem tem)
+            {
+                var acquisition = Acquisition(mode);
+                tem.CameraName = acquisition.CurrentCamera;
+                tem.Magnification = acquisition.CurrentMagnification?.MagnificationValue;
+                tem.MagnificationMode = acquisition.CurrentMagnification?.MagnificationMode;
+            }
+            else if (parameters is AcquisitionParametersStem stem)
+            {
+                stem.ScanFieldOfView = Hfw;
+            }
+            else
+            {
+                throw new InvalidOperationException($"{tileLayer.DisplayName} is not a tile set of the TEM plug-in.");
+            }
+        }
+
+        private AcquisitionTem Acquisition(InstrumentMode mode) => (AcquisitionTem)(mode == InstrumentMode.Eftem ? microscope.AcquisitionEftem : microscope.AcquisitionTem);
+
+        private void CheckConnected()
+        {
+            if (!microscope.IsConnected)
+            {
+                throw new InvalidOperationException("The microscope is not connected.");
+            }
+        }
     }
 }

@@ -51,11 +51,12 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
     public class TilingCorrection
     {
-        public TilingCorrection(TilingCorrectionKey correctionKey, double scale, Angle angle)
+        public TilingCorrection(TilingCorrectionKey correctionKey, double scale, Angle angle, IRegistrationQuality quality = null)
         {
             CorrectionKey = correctionKey;
             Scale = scale;
             Angle = angle;
+            Quality = quality;
         }
 
         public TilingCorrectionKey CorrectionKey { get; }
@@ -63,6 +64,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public double Scale { get; }
 
         public Angle Angle { get; }
+
+        /// <summary>Gets the registration quality of the tile set the correction was made from, where known.</summary>
+        public IRegistrationQuality Quality { get; }
 
         public override string ToString() => $"{CorrectionKey}: scale {Scale:0.####}, angle {Angle}";
     }
@@ -87,6 +91,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
     {
         IEnumerable<TilingCorrection> GetCorrections();
 
+        TilingCorrection GetCorrection(TilingCorrectionKey key);
+
+        /// <summary>Adds the correction, replacing the one of the same key.</summary>
+        void AddCorrection(TilingCorrectionKey key, double scale, Angle angle, RegistrationQuality quality);
+
         void SaveCorrections(List<TilingCorrection> corrections);
 
         (FileAccessResult, List<TilingCorrection>) ReadCorrectionsFromFile(string fileName);
@@ -99,6 +108,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         private List<TilingCorrection> corrections = new List<TilingCorrection>();
 
         public IEnumerable<TilingCorrection> GetCorrections() => corrections.ToList();
+
+        public TilingCorrection GetCorrection(TilingCorrectionKey key) => corrections.FirstOrDefault(c => c.CorrectionKey.Equals(key));
+
+        public void AddCorrection(TilingCorrectionKey key, double scale, Angle angle, RegistrationQuality quality)
+        {
+            corrections.RemoveAll(c => c.CorrectionKey.Equals(key));
+            corrections.Add(new TilingCorrection(key, scale, angle, quality));
+        }
 
         public void SaveCorrections(List<TilingCorrection> newCorrections) => corrections = newCorrections.ToList();
 

@@ -11,7 +11,7 @@ using Maps.LoggingService;
 using Maps.Plugins.DataTypes;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
-using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
+using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.ViewModels;
 

@@ -14,6 +14,7 @@ using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Messaging;
 using Maps.Plugins.ViewModels.Validation;
 using Maps.Plugins.ViewModels.Validation.Base;
+using ValidationError = Maps.Plugins.ViewModels.Validation.ValidationError;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
 {

@@ -8,6 +8,7 @@ using Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.ViewModels.Messaging;
 using Maps.Plugins.ViewModels.Validation;
+using ValidationError = Maps.Plugins.ViewModels.Validation.ValidationError;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Rendario.Applications.AutoFunctions.Datamodel;
-using Perseus.Common.Utilities;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.Perseus.Plugin.TEM.HealthMonitoring;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager;
@@ -27,9 +26,9 @@ using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageBox;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog.Contents;
 using Maps.Plugins.ViewModels;
-using Maps.Plugins.ViewModels.Notification;
 using ProbeModeTem = Rendario.Applications.Perseus.Plugin.TEM.Manager.ProbeModeTem;
 using OmpInstrumentMode = Rendario.Applications.Common.Omp.Interface.InstrumentMode;
+using Length = Rendario.Types.Length;
 
 #pragma warning disable CS1591
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels

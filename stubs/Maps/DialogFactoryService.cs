@@ -24,6 +24,8 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.Progress
         bool IsCancelVisible { get; set; }
 
         void ShowDialog();
+
+        void Close();
     }
 }
 
@@ -106,6 +108,8 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService
                     factory.OpenProgressDialogs.Add(text);
                 }
             }
+
+            public void Close() => Dispose();
 
             public void Dispose()
             {

@@ -14,9 +14,23 @@ namespace Maps.Common.PerseusBase
         Paused,
     }
 
+    public class CurrentJobChangedEventArgs : EventArgs
+    {
+        public CurrentJobChangedEventArgs(object currentJob)
+        {
+            CurrentJob = currentJob;
+        }
+
+        public object CurrentJob { get; }
+    }
+
     public interface IJobDirector
     {
         event EventHandler StateChanged;
+
+        event EventHandler<CurrentJobChangedEventArgs> CurrentJobChanged;
+
+        event EventHandler QueuedJobsChanged;
 
         JobState State { get; }
     }
@@ -30,6 +44,10 @@ namespace Maps.Common.PerseusBase
         private JobState state;
 
         public event EventHandler StateChanged;
+
+        public event EventHandler<CurrentJobChangedEventArgs> CurrentJobChanged;
+
+        public event EventHandler QueuedJobsChanged;
 
         public JobState State
         {

@@ -1,6 +1,7 @@
 // Stand-in for the Maps host's layers and tiles: plain objects holding what the caller sets.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Maps.Plugins.DataTypes;
 using Rendario.Applications.Perseus.Interfaces;
@@ -50,10 +51,14 @@ namespace Maps.Plugins.Interfaces
 
         uint Rows { get; }
 
-        /// <summary>Gets the overlap of neighbouring tiles, in percent.</summary>
+        /// <summary>Gets the overlap of neighbouring tiles, as a fraction of a tile.</summary>
         double HorizontalOverlap { get; }
 
         double VerticalOverlap { get; }
+
+        int TilePixelWidth { get; set; }
+
+        int TilePixelHeight { get; set; }
 
         bool HasAcquiredTiles { get; }
 
@@ -64,6 +69,8 @@ namespace Maps.Plugins.Interfaces
         Rendario.Types.Angle ScanRotation { get; }
 
         Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; }
+
+        Rendario.Applications.Perseus.Base.Types.Length TileVfw { get; }
 
         ITile[,] Tiles { get; }
     }
@@ -96,20 +103,28 @@ namespace Maps.Plugins.Interfaces
         public string DisplayName { get; set; }
     }
 
-    public class TileLayer : Layer, ITileLayer
+    public class TileLayer : Layer, ITileLayer, INotifyPropertyChanged
     {
+        private Rendario.Applications.Perseus.Base.Types.Length tileHfw;
+
         public TileLayer(uint columns = 1, uint rows = 1)
         {
             Resize(columns, rows);
         }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public uint Columns { get; private set; }
 
         public uint Rows { get; private set; }
 
-        public double HorizontalOverlap { get; set; } = 10;
+        public double HorizontalOverlap { get; set; } = 0.1;
 
-        public double VerticalOverlap { get; set; } = 10;
+        public double VerticalOverlap { get; set; } = 0.1;
+
+        public int TilePixelWidth { get; set; } = 1024;
+
+        public int TilePixelHeight { get; set; } = 1024;
 
         public bool HasAcquiredTiles => Tiles.Cast<Tile>().Any(t => t.Acquired);
 
@@ -119,7 +134,18 @@ namespace Maps.Plugins.Interfaces
 
         public Rendario.Types.Angle ScanRotation { get; set; } = new Rendario.Types.Angle(0, Rendario.Types.AngleUnit.Radians);
 
-        public Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; set; }
+        public Rendario.Applications.Perseus.Base.Types.Length TileHfw
+        {
+            get => tileHfw;
+            set
+            {
+                tileHfw = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TileHfw)));
+            }
+        }
+
+        /// <summary>Gets the tile's height: its width scaled by the tile's pixel aspect.</summary>
+        public Rendario.Applications.Perseus.Base.Types.Length TileVfw => Rendario.Applications.Perseus.Base.Types.Length.FromMeters(TileHfw.Meters * TilePixelHeight / TilePixelWidth);
 
         public ITile[,] Tiles { get; private set; }
 
@@ -135,6 +161,9 @@ namespace Maps.Plugins.Interfaces
                     Tiles[column, row] = new Tile();
                 }
             }
+
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Columns)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Rows)));
         }
 
         public void AcquireAll()

@@ -28,7 +28,7 @@ namespace Maps.Plugins.ViewModels.Validation.Base
         protected override void OnPropertyChanged(string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
-            var properties = Rules.Where(rule => string.IsNullOrEmpty(propertyName) || rule.PropertyName == propertyName || rule.DependsOn.Contains(propertyName))
+            var properties = Rules.Where(rule => string.IsNullOrEmpty(propertyName) || rule.CheckValidationEveryTime || rule.PropertyName == propertyName || rule.DependsOn.Contains(propertyName))
                 .Select(rule => rule.PropertyName).Distinct().ToList();
             foreach (var property in properties)
             {
@@ -39,7 +39,7 @@ namespace Maps.Plugins.ViewModels.Validation.Base
         private void Validate(string propertyName)
         {
             var found = Rules.Where(rule => rule.PropertyName == propertyName && !rule.IsValid())
-                .Select(rule => new ValidationError(rule.Message(), !rule.IsBlocking)).ToList();
+                .Select(rule => new ValidationError(rule.Message(), false)).ToList();
             errors.TryGetValue(propertyName, out var old);
             if ((old ?? new List<ValidationError>()).Select(e => e.ToString()).SequenceEqual(found.Select(e => e.ToString())))
             {
@@ -74,19 +74,20 @@ namespace Maps.Plugins.ViewModels.Validation.Base
 
         public Func<bool> IsValid { get; set; }
 
-        public bool IsBlocking { get; set; }
+        /// <summary>Gets or sets whether the rule is checked on every property change, not only on its own properties'.</summary>
+        public bool CheckValidationEveryTime { get; set; }
     }
 
     public class ValidationRules : List<ValidationRule>
     {
-        public void Add(string propertyName, Func<string> message, Func<bool> isValid, bool isBlocking = true)
+        public void Add(string propertyName, Func<string> message, Func<bool> isValid, bool checkValidationEveryTime = false)
         {
-            Add(propertyName, new string[0], message, isValid, isBlocking);
+            Add(propertyName, new string[0], message, isValid, checkValidationEveryTime);
         }
 
-        public void Add(string propertyName, string[] dependsOn, Func<string> message, Func<bool> isValid, bool isBlocking = true)
+        public void Add(string propertyName, string[] dependsOn, Func<string> message, Func<bool> isValid, bool checkValidationEveryTime = false)
         {
-            Add(new ValidationRule { PropertyName = propertyName, DependsOn = dependsOn, Message = message, IsValid = isValid, IsBlocking = isBlocking });
+            Add(new ValidationRule { PropertyName = propertyName, DependsOn = dependsOn, Message = message, IsValid = isValid, CheckValidationEveryTime = checkValidationEveryTime });
         }
     }
 }

@@ -5,6 +5,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
     public interface IAcquisitionParametersStem : ITemAcquisitionParameters
     {
+        MagnificationModeStem? StemMagnificationMode { get; }
     }
 
     public class AcquisitionParametersStem : IAcquisitionParametersStem
@@ -19,6 +20,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public string StemDetectorName { get; set; }
 
+        public MagnificationModeStem? StemMagnificationMode { get; set; }
+
         /// <summary>Gets or sets the detector; the older name of <see cref="StemDetectorName"/>.</summary>
         public string DefaultStemDetectorName
         {
@@ -32,6 +35,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             Resolution = other.Resolution;
             ScanFieldOfView = other.ScanFieldOfView;
             StemDetectorName = other.StemDetectorName;
+            StemMagnificationMode = other.StemMagnificationMode;
         }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Maps.Plugins.Interfaces;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
@@ -17,17 +18,30 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
     {
         event EventHandler AvailableAutoFunctionTemplatesChanged;
 
-        IEnumerable<AutoFunctionTemplateSettings> TemTemplates { get; }
+        event EventHandler SelectedDefaultAutoFunctionTemplatesChanged;
 
-        IEnumerable<AutoFunctionTemplateSettings> EftemTemplates { get; }
+        List<AutoFunctionTemplateSettings> TemTemplates { get; }
 
-        IEnumerable<AutoFunctionTemplateSettings> StemTemplates { get; }
+        List<AutoFunctionTemplateSettings> EftemTemplates { get; }
+
+        List<AutoFunctionTemplateSettings> StemTemplates { get; }
 
         SelectedAutoFunctionTemplates SelectedTemplatesTem { get; }
 
         SelectedAutoFunctionTemplates SelectedTemplatesEftem { get; }
 
         SelectedAutoFunctionTemplates SelectedTemplatesStem { get; }
+
+        List<AutoFunctionTemplateSettings> GetAllTemplatesForMode(InstrumentMode mode);
+
+        SelectedAutoFunctionTemplates GetSelectedTemplatesForMode(InstrumentMode mode);
+
+        /// <summary>Gets the acquisition parameters of the mode's default auto-focus template; null when none is selected.</summary>
+        IAcquisitionParameters GetSelectedAutoFocusTemplateParametersForMode(InstrumentMode mode);
+
+        bool IsDefaultAutoFocusTemplateSelected(InstrumentMode mode);
+
+        bool IsDefaultAutoEucentricTemplateSelected(InstrumentMode mode);
 
         void Save();
 
@@ -44,11 +58,13 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
 
         public event EventHandler AvailableAutoFunctionTemplatesChanged;
 
-        public IEnumerable<AutoFunctionTemplateSettings> TemTemplates => templates[InstrumentMode.Tem];
+        public event EventHandler SelectedDefaultAutoFunctionTemplatesChanged;
 
-        public IEnumerable<AutoFunctionTemplateSettings> EftemTemplates => templates[InstrumentMode.Eftem];
+        public List<AutoFunctionTemplateSettings> TemTemplates => templates[InstrumentMode.Tem];
 
-        public IEnumerable<AutoFunctionTemplateSettings> StemTemplates => templates[InstrumentMode.Stem];
+        public List<AutoFunctionTemplateSettings> EftemTemplates => templates[InstrumentMode.Eftem];
+
+        public List<AutoFunctionTemplateSettings> StemTemplates => templates[InstrumentMode.Stem];
 
         public SelectedAutoFunctionTemplates SelectedTemplatesTem => selected[InstrumentMode.Tem];
 
@@ -66,9 +82,27 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
         /// <summary>Gets the selection of a mode as last saved.</summary>
         public SelectedAutoFunctionTemplates GetSavedTemplates(InstrumentMode mode) => saved[mode];
 
-        public void Save() => saved = Copy(selected);
+        public List<AutoFunctionTemplateSettings> GetAllTemplatesForMode(InstrumentMode mode) => templates[mode];
 
-        public void Load() => selected = Copy(saved);
+        public SelectedAutoFunctionTemplates GetSelectedTemplatesForMode(InstrumentMode mode) => selected[mode];
+
+        public IAcquisitionParameters GetSelectedAutoFocusTemplateParametersForMode(InstrumentMode mode) => selected[mode].AutoFocusTemplateSettings?.AcquisitionParameters;
+
+        public bool IsDefaultAutoFocusTemplateSelected(InstrumentMode mode) => selected[mode].AutoFocusTemplateSettings != null;
+
+        public bool IsDefaultAutoEucentricTemplateSelected(InstrumentMode mode) => selected[mode].AutoEucentricTemplateSettings != null;
+
+        public void Save()
+        {
+            saved = Copy(selected);
+            SelectedDefaultAutoFunctionTemplatesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Load()
+        {
+            selected = Copy(saved);
+            SelectedDefaultAutoFunctionTemplatesChanged?.Invoke(this, EventArgs.Empty);
+        }
 
         private static Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> Copy(Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selection)
         {

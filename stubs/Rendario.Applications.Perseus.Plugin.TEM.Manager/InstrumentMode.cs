@@ -19,3 +19,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         STEM = Stem,
     }
 }
+
+namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper
+{
+    using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
+
+    public static class InstrumentModeConverter
+    {
+        /// <summary>Gets the mode as the templates name it: its description, such as "TEM".</summary>
+        public static string InstrumentModeToString(InstrumentMode mode) => Maps.Common.PerseusBase.EnumExtensions.GetEnumDescription(mode);
+    }
+}

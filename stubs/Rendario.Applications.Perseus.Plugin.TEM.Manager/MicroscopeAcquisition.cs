@@ -22,6 +22,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public string DisplayValue => $"{MagnificationValue:0}x ({MagnificationMode})";
 
+        public bool Equals(MagnificationModeTem magnificationMode, double magnificationValue) => MagnificationMode == magnificationMode && MagnificationValue.Equals(magnificationValue);
+
         public override string ToString() => DisplayValue;
     }
 }

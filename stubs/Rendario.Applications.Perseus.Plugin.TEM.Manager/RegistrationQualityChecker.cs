@@ -33,7 +33,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             Check(invalidRegistrations == 0, $"{invalidRegistrations} tile overlaps could not be registered.");
 
         public RegistrationQualityChecker CheckTileSetOverlapSize(ITileLayer tileLayer) =>
-            Check(tileLayer.HorizontalOverlap >= 10 && tileLayer.VerticalOverlap >= 10, "The tile overlap is below 10%.");
+            Check(tileLayer.HorizontalOverlap >= 0.1 && tileLayer.VerticalOverlap >= 0.1, "The tile overlap is below 10%.");
 
         public RegistrationQualityChecker CheckTileSetDimensions(ITileLayer tileLayer) =>
             Check(tileLayer.Columns >= 3 && tileLayer.Rows >= 3, "The tile set is smaller than 3 x 3 tiles.");

@@ -7,6 +7,12 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
     public class TemAppSettings : ITemAppSettings
     {
+        /// <summary>Gets the default final stage angle of the auto-eucentric function, in degrees.</summary>
+        public const double FinalStageAngle = 15;
+
+        /// <summary>Gets the default largest Z-height deviation the auto-eucentric function accepts, in meters.</summary>
+        public const double MaximumZHeightDeviation = 1e-6;
+
         public static IEnumerable<ScanResolution> AvailableScanResolutionsForSnapshot { get; } = new List<ScanResolution>
         {
             new ScanResolution(512, 512), new ScanResolution(1024, 1024), new ScanResolution(2048, 2048), new ScanResolution(4096, 4096),

@@ -4,12 +4,16 @@ using System;
 using System.IO;
 using Maps.Plugins.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
+using OmpInstrumentMode = Rendario.Applications.Common.Omp.Interface.InstrumentMode;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
     public interface ITemMicroscopeManager : IMicroscopeManager
     {
+        /// <summary>Raised when the host asks the tile sets of a mode to write their parameters to the microscope.</summary>
+        event EventHandler<EventArgs<OmpInstrumentMode>> WriteToMicroscope;
     }
 
     public class TemMicroscopeManager : ITemMicroscopeManager
@@ -26,6 +30,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public event EventHandler IsConnectedChanged;
 
+        public event EventHandler<EventArgs<OmpInstrumentMode>> WriteToMicroscope;
+
         public bool IsConnected => microscope.IsConnected;
 
         public StagePosition CurrentStagePosition { get; set; } = new StagePosition(0, 0, 0);
@@ -35,6 +41,18 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public Rendario.Types.Angle ScanRotation { get; set; } = new Rendario.Types.Angle(0, Rendario.Types.AngleUnit.Radians);
 
         public Fov CurrentFov => new Fov(CurrentStagePosition.X, CurrentStagePosition.Y, Hfw, Hfw, ScanRotation);
+
+        public double? Focus { get; set; } = 0;
+
+        /// <summary>Gets or sets the defocus in meters.</summary>
+        public double? Defocus { get; set; } = 0;
+
+        public uint? SpotSize { get; set; } = 3;
+
+        public double? Intensity { get; set; } = 0.5;
+
+        /// <summary>Gets or sets the illuminated area's diameter in meters.</summary>
+        public double? IlluminatedArea { get; set; } = 5e-6;
 
         public string GrabImage(object lockKey, IAcquisitionParameters parameters)
         {
@@ -99,6 +117,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             }
         }
 
+        /// <summary>Asks the tile sets of the mode to write their parameters to the microscope.</summary>
+        public void RequestWriteToMicroscope(OmpInstrumentMode mode) => WriteToMicroscope?.Invoke(this, new EventArgs<OmpInstrumentMode>(mode));
+
         private AcquisitionTem Acquisition(InstrumentMode mode) => (AcquisitionTem)(mode == InstrumentMode.Eftem ? microscope.AcquisitionEftem : microscope.AcquisitionTem);
 
         private void CheckConnected()
@@ -108,5 +129,15 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
                 throw new InvalidOperationException("The microscope is not connected.");
             }
         }
+    }
+}
+
+namespace Rendario.Applications.Common.Omp.Interface
+{
+    /// <summary>The instrument modes of the host's workflows.</summary>
+    public enum InstrumentMode
+    {
+        CryoImaging,
+        STEM,
     }
 }

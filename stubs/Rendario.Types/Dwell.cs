@@ -13,7 +13,7 @@ namespace Rendario.Types
 
     public class Dwell
     {
-        private static readonly (string Symbol, double Factor)[] Prefixes = { ("s", 1), ("ms", 1e-3), ("µs", 1e-6) };
+        private static readonly (string Symbol, double Factor)[] Prefixes = { ("s", 1), ("ms", 1e-3), ("µs", 1e-6), ("ns", 1e-9) };
 
         public Dwell(double value, TimeUnit unit)
         {
@@ -25,7 +25,9 @@ namespace Rendario.Types
 
         public double GetValue(TimeUnit unit) => RawValue / Factor(unit);
 
-        public override string ToString()
+        public override string ToString() => ToString("0.###");
+
+        public string ToString(string format)
         {
             var prefix = Array.Find(Prefixes, p => Math.Abs(RawValue) >= p.Factor * 0.9995);
             if (prefix.Symbol == null)
@@ -33,8 +35,16 @@ namespace Rendario.Types
                 prefix = RawValue == 0 ? Prefixes[0] : Prefixes[Prefixes.Length - 1];
             }
 
-            return (RawValue / prefix.Factor).ToString("0.###", CultureInfo.CurrentCulture) + " " + prefix.Symbol;
+            return (RawValue / prefix.Factor).ToString(format, CultureInfo.CurrentCulture) + " " + prefix.Symbol;
         }
+
+        public static bool operator <(Dwell a, Dwell b) => a.RawValue < b.RawValue;
+
+        public static bool operator >(Dwell a, Dwell b) => a.RawValue > b.RawValue;
+
+        public static bool operator <=(Dwell a, Dwell b) => a.RawValue <= b.RawValue;
+
+        public static bool operator >=(Dwell a, Dwell b) => a.RawValue >= b.RawValue;
 
         private static double Factor(TimeUnit unit)
         {

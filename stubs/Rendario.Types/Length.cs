@@ -76,3 +76,22 @@ namespace Rendario.Types
         }
     }
 }
+
+namespace Rendario.Types
+{
+    /// <summary>A width and a height.</summary>
+    public class SizeLength
+    {
+        public SizeLength(Length width, Length height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public Length Width { get; }
+
+        public Length Height { get; }
+
+        public override string ToString() => $"{Width} x {Height}";
+    }
+}

@@ -8,6 +8,7 @@ using Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs;
+using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Messaging;
 

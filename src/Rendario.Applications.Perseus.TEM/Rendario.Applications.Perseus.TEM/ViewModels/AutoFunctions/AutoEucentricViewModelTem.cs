@@ -6,6 +6,7 @@ using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
 using Maps.Plugins.ViewModels.Messaging;
 using Maps.Plugins.ViewModels.Validation;
+using ValidationError = Maps.Plugins.ViewModels.Validation.ValidationError;
 using Rendario.Types;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;

@@ -10,6 +10,7 @@ using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Messaging;
 using Maps.Plugins.ViewModels.Validation;
+using ValidationError = Maps.Plugins.ViewModels.Validation.ValidationError;
 using System.Windows.Controls;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions

@@ -6,6 +6,7 @@ using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Messaging;
 using Maps.Plugins.ViewModels.Validation;
+using ValidationError = Maps.Plugins.ViewModels.Validation.ValidationError;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,0 +1,129 @@
+// Stand-in for the Maps host's tile-set editor base: the edited tile layer, its editability, tile sizes and counts, validation.
+using System;
+using System.ComponentModel;
+using System.Windows.Controls;
+using Maps.Common.Extensions;
+using Maps.Plugins.DataTypes;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.ViewModels.Messaging;
+using Maps.Plugins.ViewModels.Validation.Base;
+using Rendario.Types;
+
+namespace Maps.Plugins.Interfaces
+{
+    /// <summary>The limits the host puts on a tile layer's size.</summary>
+    public interface ITileLayerLimits
+    {
+        uint MaximumColumns { get; }
+
+        uint MaximumRows { get; }
+    }
+
+    /// <summary>Finds the host's view for a view model type.</summary>
+    public interface IViewLookupService
+    {
+        Control GetView(Type viewModelType);
+    }
+}
+
+namespace Maps.Plugins.ViewModels
+{
+    public abstract class TileSetEditViewModel : ValidationViewModelBase
+    {
+        protected readonly IEventAggregator eventAggregator;
+        protected readonly IViewLookupService viewLookupService;
+        protected readonly IMicroscopeManager microscopeManager;
+        private readonly ITileLayerLimits tileLayerLimits;
+
+        protected TileSetEditViewModel(IServiceLocator serviceFactory, IMicroscopeManager microscopeManager, ITileLayer tileLayer, ITileLayerLimits tileLayerLimits)
+        {
+            eventAggregator = serviceFactory.GetService<IEventAggregator>();
+            viewLookupService = serviceFactory.GetService<IViewLookupService>();
+            this.microscopeManager = microscopeManager;
+            this.tileLayerLimits = tileLayerLimits;
+            CurrentTileLayer = tileLayer;
+            if (tileLayer is INotifyPropertyChanged notifying)
+            {
+                notifying.PropertyChanged += OnTileLayerPropertyChanged;
+            }
+        }
+
+        public ITileLayer CurrentTileLayer { get; }
+
+        /// <summary>Gets whether the tile layer may be changed.</summary>
+        public bool IsEditable => CurrentTileLayer != null && CurrentTileLayer.Permissions.HasFlag(LayerPermission.Show);
+
+        /// <summary>Gets whether the acquisition parameters may be changed: not once tiles are acquired.</summary>
+        public bool CanEditAcquisitionParameters => IsEditable && !CurrentTileLayer.HasAcquiredTiles;
+
+        /// <summary>Gets the largest pixel size the editor allows; null for no limit.</summary>
+        public virtual Length PixelSizeMax => null;
+
+        public virtual Length PixelSizeMin => null;
+
+        public Length TileHfw => CurrentTileLayer.TileHfw.ToRendarioType();
+
+        /// <summary>Gets the width of all tiles together, their overlaps counted once.</summary>
+        public Length TotalHfw => new Length(CurrentTileLayer.TileHfw.Meters * (CurrentTileLayer.Columns - ((CurrentTileLayer.Columns - 1) * CurrentTileLayer.HorizontalOverlap)));
+
+        public int OverlapHorizontalPixels => (int)Math.Round(CurrentTileLayer.TilePixelWidth * CurrentTileLayer.HorizontalOverlap);
+
+        public int OverlapVerticalPixels => (int)Math.Round(CurrentTileLayer.TilePixelHeight * CurrentTileLayer.VerticalOverlap);
+
+        public uint TileCount => CurrentTileLayer.Columns * CurrentTileLayer.Rows;
+
+        /// <summary>Gets whether the tile layer fits the host's limits.</summary>
+        public bool IsWithinLimits => tileLayerLimits == null || (CurrentTileLayer.Columns <= tileLayerLimits.MaximumColumns && CurrentTileLayer.Rows <= tileLayerLimits.MaximumRows);
+
+        protected virtual void UpdateState()
+        {
+            OnPropertyChanged(nameof(IsEditable));
+            OnPropertyChanged(nameof(CanEditAcquisitionParameters));
+        }
+
+        protected virtual void OnCurrentTileLayerPropertyChanged(string propertyName)
+        {
+            OnPropertyChanged(nameof(TileHfw));
+            OnPropertyChanged(nameof(TotalHfw));
+            OnPropertyChanged(nameof(OverlapHorizontalPixels));
+            OnPropertyChanged(nameof(OverlapVerticalPixels));
+        }
+
+        protected void UpdateTileCount()
+        {
+            OnPropertyChanged(nameof(TileCount));
+            OnPropertyChanged(nameof(IsWithinLimits));
+        }
+
+        /// <summary>Updates the state once for a burst of changes; the stand-in updates at once.</summary>
+        protected void Debounce() => UpdateState();
+
+        protected override void OnDispose(bool disposing)
+        {
+            if (CurrentTileLayer is INotifyPropertyChanged notifying)
+            {
+                notifying.PropertyChanged -= OnTileLayerPropertyChanged;
+            }
+
+            Dispose(disposing);
+            base.OnDispose(disposing);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        private void OnTileLayerPropertyChanged(object sender, PropertyChangedEventArgs e) => OnCurrentTileLayerPropertyChanged(e.PropertyName);
+    }
+}
+
+namespace Maps.Plugins.Interfaces.Services
+{
+    public class ViewLookupService : IViewLookupService
+    {
+        /// <summary>Gets the views registered for each view model type.</summary>
+        public System.Collections.Generic.Dictionary<Type, Func<Control>> Views { get; } = new System.Collections.Generic.Dictionary<Type, Func<Control>>();
+
+        public Control GetView(Type viewModelType) => Views.TryGetValue(viewModelType, out var create) ? create() : null;
+    }
+}

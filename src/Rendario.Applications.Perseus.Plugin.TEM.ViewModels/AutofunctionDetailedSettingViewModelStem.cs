@@ -5,6 +5,7 @@ using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Types;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs;
+using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Validation.Base;

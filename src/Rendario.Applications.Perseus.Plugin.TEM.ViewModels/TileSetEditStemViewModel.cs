@@ -9,12 +9,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
     using Rendario.Applications.Perseus.Base.Interfaces;
     using Rendario.Applications.Perseus.Base.Types;
     using Rendario.Applications.Perseus.Base.Types.Conversions;
-    using Rendario.Applications.Perseus.Base.Types.Math;
     using Rendario.Applications.Perseus.Common.ViewModels;
     using Rendario.Applications.Perseus.Plugin.Interfaces;
     using Rendario.Applications.Perseus.Plugin.Interfaces.Services;
     using Rendario.Applications.Perseus.Plugin.TEM.Manager;
-    using Rendario.Logging;
     using Rendario.Types;
     using SizeLength = Rendario.Types.SizeLength;
     using Length = Rendario.Types.Length;
@@ -24,7 +22,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
     /// <summary>
     /// The view model that represents the Perseus stem tile set editor.
     /// </summary>
-    public class TileSetEditStemViewModel : TileSetEditViewModel
+    public class TileSetEditStemViewModel : Common.ViewModels.TileSetEditViewModel
     {
         #region Fields
 

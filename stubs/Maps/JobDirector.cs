@@ -1,6 +1,8 @@
 // Stand-in for the Maps host's job director and background runner, and the Perseus base's enum descriptions.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using Old = Rendario.Applications.Perseus.Base.Interfaces;
 using System.Linq;
 
 namespace Maps.Common.PerseusBase
@@ -39,15 +41,22 @@ namespace Maps.Common.PerseusBase
     {
     }
 
-    public class JobDirector : IAcquisitionJobDirector, Rendario.Applications.Perseus.Base.Interfaces.IJobDirector
+    public class JobDirector : IAcquisitionJobDirector, Old.IJobDirector
     {
         private JobState state;
+        private event EventHandler<Old.CurrentJobChangedEventArgs> OldCurrentJobChanged;
 
         public event EventHandler StateChanged;
 
         public event EventHandler<CurrentJobChangedEventArgs> CurrentJobChanged;
 
         public event EventHandler QueuedJobsChanged;
+
+        event EventHandler<Old.CurrentJobChangedEventArgs> Old.IJobDirector.CurrentJobChanged
+        {
+            add => OldCurrentJobChanged += value;
+            remove => OldCurrentJobChanged -= value;
+        }
 
         public JobState State
         {
@@ -57,6 +66,41 @@ namespace Maps.Common.PerseusBase
                 state = value;
                 StateChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        Old.JobState Old.IJobDirector.State => (Old.JobState)Enum.Parse(typeof(Old.JobState), State.ToString());
+
+        public Old.IJob CurrentJob { get; private set; }
+
+        public IList<Old.IJob> QueuedJobs { get; } = new List<Old.IJob>();
+
+        public bool QueueJob(Old.IJob job)
+        {
+            QueuedJobs.Add(job);
+            QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        public void ClearQueue()
+        {
+            QueuedJobs.Clear();
+            QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public bool TryStart()
+        {
+            if (State == JobState.Running || QueuedJobs.Count == 0)
+            {
+                return false;
+            }
+
+            CurrentJob = QueuedJobs[0];
+            QueuedJobs.RemoveAt(0);
+            QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+            CurrentJobChanged?.Invoke(this, new CurrentJobChangedEventArgs(CurrentJob));
+            OldCurrentJobChanged?.Invoke(this, new Old.CurrentJobChangedEventArgs(CurrentJob));
+            State = JobState.Running;
+            return true;
         }
     }
 
@@ -102,8 +146,48 @@ namespace Maps.Common.PerseusBase
 
 namespace Rendario.Applications.Perseus.Base.Interfaces
 {
-    /// <summary>The older name of the host's job director.</summary>
-    public interface IJobDirector : Maps.Common.PerseusBase.IJobDirector
+    /// <summary>The older job states; the names for not running are aliases.</summary>
+    public enum JobState
     {
+        Idle,
+        Stopped = Idle,
+        Running,
+        Paused,
+    }
+
+    public class CurrentJobChangedEventArgs : EventArgs
+    {
+        public CurrentJobChangedEventArgs(IJob currentJob)
+        {
+            CurrentJob = currentJob;
+        }
+
+        public IJob CurrentJob { get; }
+    }
+
+    public interface IJob
+    {
+        string DisplayName { get; }
+    }
+
+    /// <summary>The older interface of the host's job director, with its queue.</summary>
+    public interface IJobDirector
+    {
+        event EventHandler StateChanged;
+
+        event EventHandler<CurrentJobChangedEventArgs> CurrentJobChanged;
+
+        event EventHandler QueuedJobsChanged;
+
+        JobState State { get; }
+
+        IList<IJob> QueuedJobs { get; }
+
+        bool QueueJob(IJob job);
+
+        void ClearQueue();
+
+        /// <summary>Starts the first queued job when none runs.</summary>
+        bool TryStart();
     }
 }

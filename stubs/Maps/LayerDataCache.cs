@@ -11,7 +11,7 @@ namespace Maps.Plugins.Services.Layers.DataCache
         T GetOrCreateParameters(ITileLayer layer);
     }
 
-    public class LayerDataCache<T> : ILayerDataCache<T>
+    public class LayerDataCache<T> : Rendario.Applications.Perseus.Plugin.Interfaces.ILayerDataCache<T>
         where T : class, new()
     {
         private readonly Dictionary<ITileLayer, T> parameters = new Dictionary<ITileLayer, T>();

@@ -66,9 +66,9 @@ namespace Maps.Plugins.Interfaces
 
         IList<IChannelDefinition> ChannelDefinitions { get; }
 
-        Rendario.Types.Angle ScanRotation { get; }
+        Rendario.Types.Angle ScanRotation { get; set; }
 
-        Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; }
+        Rendario.Applications.Perseus.Base.Types.Length TileHfw { get; set; }
 
         Rendario.Applications.Perseus.Base.Types.Length TileVfw { get; }
 
@@ -103,7 +103,7 @@ namespace Maps.Plugins.Interfaces
         public string DisplayName { get; set; }
     }
 
-    public class TileLayer : Layer, ITileLayer, INotifyPropertyChanged
+    public class TileLayer : Layer, Rendario.Applications.Perseus.Plugin.Interfaces.ITileLayer, INotifyPropertyChanged
     {
         private Rendario.Applications.Perseus.Base.Types.Length tileHfw;
 

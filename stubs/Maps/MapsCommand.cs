@@ -9,6 +9,12 @@ namespace Maps.Plugins.ViewModels
         void RaiseCanExecuteChanged();
     }
 
+    /// <summary>Creates the host's commands.</summary>
+    public static class Command
+    {
+        public static IMapsCommand CreateCommand(string name, Action<object> execute, Func<object, bool> canExecute) => new MapsCommand(execute, canExecute, name);
+    }
+
     public class MapsCommand : IMapsCommand
     {
         private readonly Action<object> execute;

@@ -13,7 +13,7 @@ namespace Maps.Plugins.Interfaces.Services
         IDisposable Lock(object key);
     }
 
-    public class SystemLockService : ISystemLockService
+    public class SystemLockService : ISystemLockService, Rendario.Applications.Perseus.Plugin.Interfaces.Services.ISystemLockService
     {
         private readonly HashSet<object> holders = new HashSet<object>();
 

@@ -15,6 +15,9 @@ namespace Maps.Plugins.Interfaces
         string Mode { get; }
 
         bool IsFactory { get; }
+
+        /// <summary>Gets the tile layer that holds the template's tiling.</summary>
+        ITileLayer TileLayer { get; }
     }
 
     public class TileSetTemplate : ITileSetTemplate
@@ -26,6 +29,8 @@ namespace Maps.Plugins.Interfaces
         public string Mode { get; set; }
 
         public bool IsFactory { get; set; }
+
+        public ITileLayer TileLayer { get; set; }
     }
 }
 

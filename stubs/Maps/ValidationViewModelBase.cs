@@ -85,9 +85,10 @@ namespace Maps.Plugins.ViewModels.Validation.Base
             Add(propertyName, new string[0], message, isValid, checkValidationEveryTime);
         }
 
-        public void Add(string propertyName, string[] dependsOn, Func<string> message, Func<bool> isValid, bool checkValidationEveryTime = false)
+        /// <param name="evaluateWhenModelPropertyChanges">The older name of <paramref name="checkValidationEveryTime"/>.</param>
+        public void Add(string propertyName, string[] dependsOn, Func<string> message, Func<bool> isValid, bool checkValidationEveryTime = false, bool evaluateWhenModelPropertyChanges = false)
         {
-            Add(new ValidationRule { PropertyName = propertyName, DependsOn = dependsOn, Message = message, IsValid = isValid, CheckValidationEveryTime = checkValidationEveryTime });
+            Add(new ValidationRule { PropertyName = propertyName, DependsOn = dependsOn, Message = message, IsValid = isValid, CheckValidationEveryTime = checkValidationEveryTime || evaluateWhenModelPropertyChanges });
         }
     }
 }

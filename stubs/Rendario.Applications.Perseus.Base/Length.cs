@@ -10,6 +10,10 @@ namespace Rendario.Applications.Perseus.Base.Types
 
         public double Meters { get; }
 
+        public double Micrometers => Meters * 1e6;
+
         public static Length FromMeters(double meters) => new Length(meters);
+
+        public static Length FromMicrometers(double micrometers) => new Length(micrometers * 1e-6);
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Rendario.Applications.AutoFunctions.BusinessLogic.Tasks;
 using Rendario.Applications.Common.Tasks;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper;
@@ -18,6 +19,20 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
 
         event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricStemExecutionStatusChanged;
 
+        event EventHandler<EventArgs<TaskExecutionStatus>> AutoFocusTemEftemExecutionStatusChanged;
+
+        event EventHandler<EventArgs<TaskExecutionStatus>> AutoFocusStemExecutionStatusChanged;
+
+        event EventHandler<CommunicateImageEventArgs> AutoEucentricTemEftemImageAvailable;
+
+        event EventHandler<CommunicateImageEventArgs> AutoEucentricStemImageAvailable;
+
+        event EventHandler<CommunicateImageEventArgs> AutoFocusTemEftemImageAvailable;
+
+        event EventHandler<CommunicateImageEventArgs> AutoFocusStemImageAvailable;
+
+        event EventHandler<EventArgs<List<DefocusPoint>>> StemMeasurementUpdated;
+
         InstrumentMode InstrumentMode { get; }
 
         bool IsConnected { get; }
@@ -27,6 +42,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         IAcquisitionTem AcquisitionTem { get; }
 
         IAcquisitionTem AcquisitionEftem { get; }
+
+        /// <summary>Gets the TEM acquisition part under its older name.</summary>
+        IAcquisitionTem Acquisition { get; }
 
         IAcquisitionStem AcquisitionStem { get; }
 
@@ -57,6 +75,20 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
 
         public event EventHandler<EventArgs<TaskExecutionStatus>> AutoEucentricStemExecutionStatusChanged;
 
+        public event EventHandler<EventArgs<TaskExecutionStatus>> AutoFocusTemEftemExecutionStatusChanged;
+
+        public event EventHandler<EventArgs<TaskExecutionStatus>> AutoFocusStemExecutionStatusChanged;
+
+        public event EventHandler<CommunicateImageEventArgs> AutoEucentricTemEftemImageAvailable;
+
+        public event EventHandler<CommunicateImageEventArgs> AutoEucentricStemImageAvailable;
+
+        public event EventHandler<CommunicateImageEventArgs> AutoFocusTemEftemImageAvailable;
+
+        public event EventHandler<CommunicateImageEventArgs> AutoFocusStemImageAvailable;
+
+        public event EventHandler<EventArgs<List<DefocusPoint>>> StemMeasurementUpdated;
+
         public HashSet<InstrumentMode> SupportedModes { get; } = new HashSet<InstrumentMode> { InstrumentMode.Tem, InstrumentMode.Eftem, InstrumentMode.Stem };
 
         public InstrumentMode InstrumentMode
@@ -84,6 +116,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction
         public IAcquisitionTem AcquisitionTem { get; } = new AcquisitionTem();
 
         public IAcquisitionTem AcquisitionEftem { get; } = new AcquisitionTem();
+
+        public IAcquisitionTem Acquisition => AcquisitionTem;
 
         public IAcquisitionStem AcquisitionStem { get; } = new AcquisitionStem();
 

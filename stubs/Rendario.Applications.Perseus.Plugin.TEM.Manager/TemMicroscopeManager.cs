@@ -1,6 +1,7 @@
 // Stand-in for the plug-in back end's microscope manager, the host's access to the microscope (a device): holds the stage and
 // field of view, copies settings between tile sets and the microscope, and writes a blank image file for a grab.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Maps.Plugins.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
@@ -14,6 +15,34 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
     {
         /// <summary>Raised when the host asks the tile sets of a mode to write their parameters to the microscope.</summary>
         event EventHandler<EventArgs<OmpInstrumentMode>> WriteToMicroscope;
+
+        IMicroscope Microscope { get; }
+
+        IEnumerable<string> AvailableCameras { get; }
+
+        IEnumerable<uint> AvailableSpotSizes { get; }
+
+        uint? SpotSize { get; }
+
+        double? Focus { get; }
+
+        double? Defocus { get; }
+
+        /// <summary>Gets the stage height in meters.</summary>
+        double? StageZ { get; }
+
+        double? Intensity { get; }
+
+        double? IlluminatedArea { get; }
+
+        /// <summary>Gets whether the condenser has three lenses, so the illuminated area is set instead of the intensity.</summary>
+        bool IsThreeLensCondensorMode { get; }
+
+        IEnumerable<TemMagnification> GetMagnificationsForCamera(string cameraName);
+
+        Length GetHfwAtMagnification(string cameraName, double magnification, MagnificationModeTem magnificationMode);
+
+        Rendario.Types.Angle GetFovOrientationAtMagnification(string cameraName, double magnification, MagnificationModeTem magnificationMode);
     }
 
     public class TemMicroscopeManager : ITemMicroscopeManager
@@ -41,6 +70,29 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public Rendario.Types.Angle ScanRotation { get; set; } = new Rendario.Types.Angle(0, Rendario.Types.AngleUnit.Radians);
 
         public Fov CurrentFov => new Fov(CurrentStagePosition.X, CurrentStagePosition.Y, Hfw, Hfw, ScanRotation);
+
+        public IMicroscope Microscope => microscope;
+
+        public IEnumerable<string> AvailableCameras => SensorWidths.Keys;
+
+        public IEnumerable<uint> AvailableSpotSizes { get; } = new uint[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+
+        /// <summary>Gets the width of each camera's sensor in meters, by camera name.</summary>
+        public Dictionary<string, double> SensorWidths { get; } = new Dictionary<string, double>();
+
+        /// <summary>Gets the magnifications of the microscope's magnification table.</summary>
+        public List<TemMagnification> Magnifications { get; } = new List<TemMagnification>();
+
+        public double? StageZ => CurrentStagePosition.Z;
+
+        public bool IsThreeLensCondensorMode { get; set; }
+
+        public IEnumerable<TemMagnification> GetMagnificationsForCamera(string cameraName) => Magnifications;
+
+        /// <summary>Gets the field width at the magnification: the sensor's width divided by it.</summary>
+        public Length GetHfwAtMagnification(string cameraName, double magnification, MagnificationModeTem magnificationMode) => Length.FromMeters(SensorWidths[cameraName] / magnification);
+
+        public Rendario.Types.Angle GetFovOrientationAtMagnification(string cameraName, double magnification, MagnificationModeTem magnificationMode) => ScanRotation;
 
         public double? Focus { get; set; } = 0;
 
@@ -138,6 +190,7 @@ namespace Rendario.Applications.Common.Omp.Interface
     public enum InstrumentMode
     {
         CryoImaging,
+        Eftem = CryoImaging,
         STEM,
     }
 }

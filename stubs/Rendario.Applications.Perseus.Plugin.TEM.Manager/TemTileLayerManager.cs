@@ -13,6 +13,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         bool CanAlign(AlignmentType alignmentType, ITileLayer tileLayer);
 
         (ITemAcquisitionParameters, InstrumentMode) GetTileLayerParametersWithMode(ITileLayer tileLayer);
+
+        /// <summary>Gets the parameters of the tile layers that the older editors edit.</summary>
+        ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; }
+
+        bool CanBeAcquired(ITileLayer tileLayer, out string reason);
     }
 
     public class TemTileLayerManager : ITemTileLayerManager
@@ -27,10 +32,21 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public LayerDataCache<AcquisitionParametersStem> StemTileLayerDataCache { get; }
 
+        public ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; } = new LayerDataCache<TemAcquisitionParameters>();
+
         /// <summary>Takes a TEM or EFTEM tile layer into the plug-in's care.</summary>
         public void Add(ITileLayer tileLayer, InstrumentMode mode, AcquisitionParametersTem parameters) => temEftemLayers[tileLayer] = (parameters, mode);
 
         public bool CanServe(ITileLayer tileLayer) => tileLayer != null && (temEftemLayers.ContainsKey(tileLayer) || IsStemTileLayer(tileLayer));
+
+        /// <summary>Gets whether the tile layer can be acquired: it is the plug-in's and has tiles left to acquire.</summary>
+        public bool CanBeAcquired(ITileLayer tileLayer, out string reason)
+        {
+            reason = !CanServe(tileLayer) && TileLayerDataCache.GetParameters(tileLayer) == null ? "The tile set is not a tile set of the TEM plug-in."
+                : tileLayer.AllTilesAreAcquired ? "All tiles of the tile set are acquired."
+                : string.Empty;
+            return reason.Length == 0;
+        }
 
         public bool IsStemTileLayer(ITileLayer tileLayer) => StemTileLayerDataCache.GetParameters(tileLayer) != null;
 

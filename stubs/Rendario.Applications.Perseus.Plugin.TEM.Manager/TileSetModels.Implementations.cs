@@ -369,7 +369,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public bool IsDpcModeEnabled { get; set; }
 
-        public bool EdsAcquisitionEnabled { get; set; }
+        public bool? EdsAcquisitionEnabled { get; set; }
 
         public double? CameraLength { get; set; } = 0.1;
 
@@ -445,6 +445,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             [MagnificationModeStem.LowMag] = (1e-6, 2e-3),
             [MagnificationModeStem.HighMag] = (1e-9, 2e-5),
         };
+
+        /// <summary>Gets the size of a pixel of the tile layer, in meters.</summary>
+        public static double GetPixelSize(ITileLayer tileLayer) => tileLayer.TileHfw.Meters / tileLayer.TilePixelWidth;
 
         public void GetDwellTimeMinMax(out double minimum, out double maximum) => (minimum, maximum) = DwellTimeRange;
 

@@ -287,7 +287,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         bool IsDpcModeEnabled { get; set; }
 
-        bool EdsAcquisitionEnabled { get; set; }
+        bool? EdsAcquisitionEnabled { get; set; }
 
         double? CameraLength { get; set; }
 

@@ -56,6 +56,14 @@ namespace Rendario.Types
             return (RawValue / prefix.Factor).ToString(format, CultureInfo.CurrentCulture) + " " + prefix.Symbol;
         }
 
+        public static Length operator *(double factor, Length length) => new Length(factor * length.RawValue);
+
+        public static Length operator *(Length length, double factor) => new Length(factor * length.RawValue);
+
+        public static Length operator /(Length length, double divisor) => new Length(length.RawValue / divisor);
+
+        public static Length operator -(Length a, Length b) => new Length(a.RawValue - b.RawValue);
+
         public static bool operator <(Length a, Length b) => a.RawValue < b.RawValue;
 
         public static bool operator >(Length a, Length b) => a.RawValue > b.RawValue;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using Rendario.Applications.Perseus.Base.Interfaces;
 using Rendario.Applications.Perseus.Base.Types;
-using Rendario.Applications.Perseus.Common.Manager;
 using Rendario.Applications.Perseus.Common.ViewModels;
 using Rendario.Applications.Perseus.Plugin.Interfaces;
 using Rendario.Applications.Perseus.Plugin.Interfaces.Services;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
+using Rendario.SharedObjects;
 using Maps.Common.Extensions;
 using Maps.Common.PerseusBase;
 using Maps.LoggingService;

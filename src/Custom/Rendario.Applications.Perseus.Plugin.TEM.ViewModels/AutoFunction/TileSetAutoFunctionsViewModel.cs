@@ -14,7 +14,7 @@ using Maps.Plugins.ViewModels.Messaging;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 {
-    public abstract class TileSetAutoFunctionsViewModel : TileSetEditViewModel, IHandle<OpenSettingsEvent>, IHandle<HandleTilesSelectionEvent>
+    public abstract class TileSetAutoFunctionsViewModel : Maps.Plugins.ViewModels.TileSetEditViewModel, IHandle<OpenSettingsEvent>, IHandle<HandleTilesSelectionEvent>
     {
         private readonly IAutoFunctionsContainer autoFunctionsContainer;
         private readonly TileSelectorHelper tileSelector;

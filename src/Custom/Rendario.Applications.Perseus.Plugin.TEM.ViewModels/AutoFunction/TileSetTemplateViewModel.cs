@@ -11,7 +11,6 @@ using Maps.Common;
 using Maps.Common.Extensions;
 using Maps.Plugins.ViewModels;
 using TilingMath = Maps.Common.TilingMath.StagePositioning;
-using PluginTypeConversions = Maps.Common.Extensions.PluginTypeConversions;
 using Length = Rendario.Types.Length;
 using BaseLength = Rendario.Applications.Perseus.Base.Types.Length;
 

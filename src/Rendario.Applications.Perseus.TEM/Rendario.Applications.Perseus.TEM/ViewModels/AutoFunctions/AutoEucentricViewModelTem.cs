@@ -16,7 +16,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
     public class AutoEucentricViewModelTem : AutoFunctionViewModelBase
     {
         private readonly ITileSetModelTemEftem tileSetModelTemEftem;
-        private readonly TileSetViewModelTemEftemBase tileSetViewModel;
+        private readonly TileSetAutoFunctionsViewModel tileSetViewModel;
         private double finalStageAngleDegrees = TemAppSettings.FinalStageAngle;
         private Length maximumZHeightDeviation = new Length(TemAppSettings.MaximumZHeightDeviation, LinearUnit.Meters);
         private bool useImageFilteringForEucentric;
@@ -24,7 +24,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
         public AutoEucentricViewModelTem(
             IAutoFunction autoFunction, 
             ITileSetModelTemEftem tileSetModelTemEftem, 
-            TileSetViewModelTemEftemBase tileSetViewModel,
+            TileSetAutoFunctionsViewModel tileSetViewModel,
             Control settingsControl,
             IEventAggregator eventAggregator,
             ITileSetTemplatesService tileSetTemplatesService)

@@ -18,7 +18,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
     public class AutoFocusViewModelTem : AutoFunctionViewModelBase
     {
         private readonly ITileSetModelTemEftem tileSetModelTemEftem;
-        private readonly TileSetViewModelTemEftemBase tileSetViewModel;
+        private readonly TileSetAutoFunctionsViewModel tileSetViewModel;
         private Length desiredDefocus = new Length(0d);
         private Length iterateToDefocus = new Length(0d);
         private bool useAutoStigmate;
@@ -28,7 +28,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
 
         public AutoFocusViewModelTem(Manager.AutoFunctions.IAutoFunction autoFunction, 
                                      ITileSetModelTemEftem tileSetModelTemEftem,
-                                     TileSetViewModelTemEftemBase tileSetViewModel,
+                                     TileSetAutoFunctionsViewModel tileSetViewModel,
                                      Control settingsControl,
                                      IEventAggregator eventAggregator, 
                                      ITileSetTemplatesService tileSetTemplatesService) :

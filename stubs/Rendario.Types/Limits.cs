@@ -1,5 +1,5 @@
-// Stand-in for the Maps host's range of allowed values.
-namespace Maps.Common
+// Stand-in for Rendario's range of allowed values.
+namespace Rendario.Types
 {
     public class Limits<T>
     {

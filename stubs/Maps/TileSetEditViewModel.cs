@@ -121,9 +121,9 @@ namespace Maps.Plugins.Interfaces.Services
 {
     public class ViewLookupService : IViewLookupService
     {
-        /// <summary>Gets the views registered for each view model type.</summary>
-        public System.Collections.Generic.Dictionary<Type, Func<Control>> Views { get; } = new System.Collections.Generic.Dictionary<Type, Func<Control>>();
+        /// <summary>Gets the view (a WPF control) created for each view model type.</summary>
+        public System.Collections.Generic.Dictionary<Type, Func<object>> Views { get; } = new System.Collections.Generic.Dictionary<Type, Func<object>>();
 
-        public Control GetView(Type viewModelType) => Views.TryGetValue(viewModelType, out var create) ? create() : null;
+        public Control GetView(Type viewModelType) => Views.TryGetValue(viewModelType, out var create) ? (Control)create() : null;
     }
 }

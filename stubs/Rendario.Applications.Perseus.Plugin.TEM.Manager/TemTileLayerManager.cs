@@ -15,7 +15,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         (ITemAcquisitionParameters, InstrumentMode) GetTileLayerParametersWithMode(ITileLayer tileLayer);
 
         /// <summary>Gets the parameters of the tile layers that the older editors edit.</summary>
-        ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; }
+        Rendario.Applications.Perseus.Plugin.Interfaces.ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; }
 
         bool CanBeAcquired(ITileLayer tileLayer, out string reason);
     }
@@ -32,7 +32,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public LayerDataCache<AcquisitionParametersStem> StemTileLayerDataCache { get; }
 
-        public ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; } = new LayerDataCache<TemAcquisitionParameters>();
+        public Rendario.Applications.Perseus.Plugin.Interfaces.ILayerDataCache<TemAcquisitionParameters> TileLayerDataCache { get; } = new LayerDataCache<TemAcquisitionParameters>();
 
         /// <summary>Takes a TEM or EFTEM tile layer into the plug-in's care.</summary>
         public void Add(ITileLayer tileLayer, InstrumentMode mode, AcquisitionParametersTem parameters) => temEftemLayers[tileLayer] = (parameters, mode);

@@ -22,15 +22,17 @@ namespace Tests
         private void RunEucentric(ToolbarViewModel toolbar)
         {
             using var released = new ManualResetEventSlim();
-            host.Lock.IsLockedChanged += (_, _) =>
+            EventHandler onLockChanged = (_, _) =>
             {
                 if (!host.Lock.IsLocked)
                 {
                     released.Set();
                 }
             };
+            host.Lock.IsLockedChanged += onLockChanged;
             toolbar.RunEucentricCommand.Execute(null);
             Assert.True(released.Wait(TimeSpan.FromSeconds(10)));
+            host.Lock.IsLockedChanged -= onLockChanged;
         }
 
         [Fact]

@@ -14,9 +14,6 @@ namespace Maps.Plugins.Interfaces
     /// <summary>The limits the host puts on a tile layer's size.</summary>
     public interface ITileLayerLimits
     {
-        uint MaximumColumns { get; }
-
-        uint MaximumRows { get; }
     }
 
     /// <summary>Finds the host's view for a view model type.</summary>
@@ -33,14 +30,12 @@ namespace Maps.Plugins.ViewModels
         protected readonly IEventAggregator eventAggregator;
         protected readonly IViewLookupService viewLookupService;
         protected readonly IMicroscopeManager microscopeManager;
-        private readonly ITileLayerLimits tileLayerLimits;
 
         protected TileSetEditViewModel(IServiceLocator serviceFactory, IMicroscopeManager microscopeManager, ITileLayer tileLayer, ITileLayerLimits tileLayerLimits)
         {
             eventAggregator = serviceFactory.GetService<IEventAggregator>();
             viewLookupService = serviceFactory.GetService<IViewLookupService>();
             this.microscopeManager = microscopeManager;
-            this.tileLayerLimits = tileLayerLimits;
             CurrentTileLayer = tileLayer;
             if (tileLayer is INotifyPropertyChanged notifying)
             {
@@ -72,9 +67,6 @@ namespace Maps.Plugins.ViewModels
 
         public uint TileCount => CurrentTileLayer.Columns * CurrentTileLayer.Rows;
 
-        /// <summary>Gets whether the tile layer fits the host's limits.</summary>
-        public bool IsWithinLimits => tileLayerLimits == null || (CurrentTileLayer.Columns <= tileLayerLimits.MaximumColumns && CurrentTileLayer.Rows <= tileLayerLimits.MaximumRows);
-
         protected virtual void UpdateState()
         {
             OnPropertyChanged(nameof(IsEditable));
@@ -92,7 +84,6 @@ namespace Maps.Plugins.ViewModels
         protected void UpdateTileCount()
         {
             OnPropertyChanged(nameof(TileCount));
-            OnPropertyChanged(nameof(IsWithinLimits));
         }
 
         /// <summary>Updates the state once for a burst of changes; the stand-in updates at once.</summary>

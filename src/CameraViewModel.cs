@@ -29,7 +29,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// <param name="e"></param>
         protected virtual void OnCameraChanged(object sender, EventArgs e)
         {
-            OnPropertyChanged(nameof(CameraName));
             OnPropertyChanged(nameof(IsSelected));
         }
 

@@ -42,13 +42,11 @@ namespace Tests
             var changes = Changes(cetaView);
             cetaView.FramesSummed = 4;
             cetaView.NoiseReduction = true;
-            ceta.CameraName = "Ceta 2";
             ceta.IsSelected = true;
             Assert.Equal(4, ceta.FramesSummed);
             Assert.True(ceta.NoiseReduction);
-            Assert.Equal("Ceta 2", cetaView.CameraName);
             Assert.True(cetaView.IsSelected);
-            Assert.Equal(new[] { "CameraName", "IsSelected", "NoiseReduction", "FramesSummed" }, changes.Distinct());
+            Assert.Equal(new[] { "IsSelected", "NoiseReduction", "FramesSummed" }, changes.Distinct());
 
             var falconView = (FalconEcCameraViewModel)cameras[1];
             falconView.ElectronCounting = true;

@@ -99,6 +99,8 @@ namespace Tests
 
             Assert.Equal(message, Assert.Throws<ValidationException>(set).Message);
             Assert.False(page.IsValid);
+            page.ImportSettings();
+            Assert.True(page.IsValid);
         }
 
         [Fact]
@@ -198,13 +200,13 @@ namespace Tests
             var page = new SnapshotSettingsViewModel(settings, microscope);
             page.ImportSettings();
             Assert.Equal(2, page.DwellTime.GetValue(TimeUnit.Microseconds), 9);
+            page.SelectedStemDetector = "BF";
+            Assert.True(page.IsDirty);
 
             page.ExposureTime = new Dwell(0.1, TimeUnit.Seconds);
             page.ExposureTimeEftem = new Dwell(300, TimeUnit.Milliseconds);
             page.DwellTime = new Dwell(1, TimeUnit.Microseconds);
             page.SelectedScanResolutionStem = page.AvailableScanResolutions.Last();
-            page.SelectedStemDetector = "BF";
-            Assert.True(page.IsDirty);
 
             Assert.Equal(ApplySettingsResult.Applied, page.Apply());
             Assert.False(page.IsDirty);

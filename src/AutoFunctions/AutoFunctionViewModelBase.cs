@@ -84,7 +84,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
             if (e.PropertyName == nameof(AutoFunction.Settings.Mode) ||
                 e.PropertyName == nameof(AutoFunction.Settings.SelectedTileListGuid))
             {
-                OnPropertyChanged(nameof(SelectedTileList));
+                OnPropertyChanged(nameof(SelectedModeItem));
             }
         }
         private void TemplateService_TemplatesChanged(object sender, EventArgs e)

@@ -243,6 +243,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			set
 			{
 				selectedStemDetector = value;
+				IsDirty = true;
 				OnPropertyChanged(nameof(SelectedStemDetector));
 			}
 		}

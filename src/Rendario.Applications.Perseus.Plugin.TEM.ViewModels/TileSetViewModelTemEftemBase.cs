@@ -604,7 +604,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 return instrumentConfigurationModel.IsConnected
                        && IsEditable
                        && (instrumentConfigurationModel.InstrumentMode == InstrumentMode.TEM
-                           || instrumentConfigurationModel.InstrumentMode == InstrumentMode.STEM);
+                           || instrumentConfigurationModel.InstrumentMode == InstrumentMode.EFTEM);
             }
         }
 

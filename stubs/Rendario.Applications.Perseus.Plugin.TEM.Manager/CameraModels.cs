@@ -35,7 +35,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
     public class CameraModel : ICameraModel
     {
-        private string cameraName;
+        private readonly string cameraName;
         private bool isSelected;
 
         public CameraModel(string cameraName)
@@ -45,11 +45,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public event EventHandler CameraChanged;
 
-        public string CameraName
-        {
-            get => cameraName;
-            set => Set(ref cameraName, value);
-        }
+        public string CameraName => cameraName;
 
         public bool IsSelected
         {

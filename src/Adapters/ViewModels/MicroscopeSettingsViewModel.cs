@@ -235,6 +235,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         public void ImportSettings()
         {
             microscopeSettings.Reload();
+            isStemScanOrientationCorrectionValid = true;
+            isStageAxisAngleCorrectionValid = true;
+            isBeamBlankUnblankSettingTimeValid = true;
+            OnPropertyChanged("IsValid");
             OnPropertyChanged(nameof(UseBacklashCorrection));
             OnPropertyChanged(nameof(StemScanOrientationCorrection));
             OnPropertyChanged(nameof(StageAxisAngleCorrection));

@@ -30,7 +30,7 @@ namespace Tests
         public readonly ViewerService Viewer = new ViewerService();
         public readonly NotificationsService Notifications = new NotificationsService();
         public readonly TemAppSettings Settings = new TemAppSettings();
-        public readonly AutoFunctionsDefaultTemplatesModel Templates = new AutoFunctionsDefaultTemplatesModel();
+        public readonly AutoFunctionsDefaultTemplatesModel Templates;
         public readonly TemTileSetTemplateManager TemplateManager = new TemTileSetTemplateManager();
         public readonly LayerDataCache<AcquisitionParametersStem> StemLayers = new LayerDataCache<AcquisitionParametersStem>();
         public readonly TilingCorrectionsService TilingCorrections = new TilingCorrectionsService();
@@ -50,6 +50,7 @@ namespace Tests
             Images = new ImageDataService(Layers);
             TileLayers = new TemTileLayerManager(StemLayers);
             MicroscopeManager = new TemMicroscopeManager(Microscope, TileLayers);
+            Templates = new AutoFunctionsDefaultTemplatesModel(new TileSetTemplatesService(), TileLayers);
             var tem = (AcquisitionTem)Microscope.AcquisitionTem;
             tem.CurrentCamera = "Ceta";
             tem.CurrentMagnification = new MagnificationTem(12, 5000, MagnificationModeTem.SA);

@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services;
+using Maps.Plugins.Services.Layers.DataCache;
 using Maps.Plugins.ViewModels;
 using Maps.Plugins.ViewModels.Interfaces;
 using Rendario.Applications.AutoFunctions.Datamodel;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
+using Rendario.Applications.Perseus.Plugin.TEM.Manager.Helper;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
 using Rendario.Applications.Perseus.Plugin.TEM.ViewModels;
 using Rendario.Types;
@@ -20,10 +23,11 @@ namespace Tests
     {
         private readonly Microscope microscope = new Microscope { InstrumentMode = InstrumentMode.Tem };
         private readonly TemAppSettings settings = new TemAppSettings();
-        private readonly AutoFunctionsDefaultTemplatesModel templates = new AutoFunctionsDefaultTemplatesModel();
-        private readonly AutoFunctionTemplateSettings fast = Template("Fast", InstrumentMode.Tem);
-        private readonly AutoFunctionTemplateSettings fine = Template("Fine", InstrumentMode.Tem);
-        private readonly AutoFunctionTemplateSettings stemTemplate = Template("Probe", InstrumentMode.Stem);
+        private readonly TileSetTemplatesService tileSetTemplates = new TileSetTemplatesService();
+        private readonly AutoFunctionsDefaultTemplatesModel templates;
+        private readonly TileSetTemplate fast = Template("Fast", InstrumentMode.Tem);
+        private readonly TileSetTemplate fine = Template("Fine", InstrumentMode.Tem);
+        private readonly TileSetTemplate stemTemplate = Template("Probe", InstrumentMode.Stem);
 
         public SettingsPagesTests()
         {
@@ -35,12 +39,13 @@ namespace Tests
             settings.SnapshotStemAcquisitionParameters.StemDetectorName = "HAADF";
             microscope.AcquisitionStem.CurrentAvailableStemDetectorNames.Add("HAADF");
             microscope.AcquisitionStem.CurrentAvailableStemDetectorNames.Add("BF");
-            templates.SetTemplates(InstrumentMode.Tem, fast, fine);
-            templates.SetTemplates(InstrumentMode.Stem, stemTemplate);
-            templates.SelectedTemplatesTem.AutoFocusTemplateSettings = fine;
+            templates = new AutoFunctionsDefaultTemplatesModel(tileSetTemplates, new TemTileLayerManager(new LayerDataCache<AcquisitionParametersStem>()));
+            tileSetTemplates.SetTemplates(fast, fine, stemTemplate);
+            templates.SelectedTemplatesTem.AutoFocusTemplateSettings = templates.TemTemplates[1];
         }
 
-        private static AutoFunctionTemplateSettings Template(string name, InstrumentMode mode) => new AutoFunctionTemplateSettings(name, Guid.NewGuid(), mode, null);
+        private static TileSetTemplate Template(string name, InstrumentMode mode) =>
+            new TileSetTemplate { DisplayName = name, Mode = InstrumentModeConverter.InstrumentModeToString(mode), TileLayer = new TileLayer() };
 
         private AcquisitionSettingsViewModel ImportedAcquisitionPage()
         {
@@ -111,7 +116,7 @@ namespace Tests
             Assert.Equal(new ScanResolution(1024, 1024), page.SelectedScanResolutionStem.Resolution);
             Assert.Equal("HAADF", page.SelectedStemDetector);
             Assert.Equal(new Guid[] { Guid.Empty, fast.Guid, fine.Guid }, page.TemTemplates.Select(t => t.Guid));
-            Assert.Same(fine, page.SelectedAutoFocusTemplateTem);
+            Assert.Equal(fine.Guid, page.SelectedAutoFocusTemplateTem.Guid);
             Assert.Equal(Guid.Empty, page.SelectedAutoEucentricTemplateStem.Guid);
 
             page.ExposureTime = new Dwell(200, TimeUnit.Milliseconds);
@@ -121,7 +126,7 @@ namespace Tests
             page.SelectedStemDetector = "BF";
             page.AutoFocusParametersTem.Iterations = 7;
             page.SelectedAutoFocusTemplateTem = page.TemTemplates[0];
-            page.SelectedAutoEucentricTemplateStem = stemTemplate;
+            page.SelectedAutoEucentricTemplateStem = page.StemTemplates[1];
 
             Assert.Equal(ApplySettingsResult.Success, page.Apply());
             Assert.False(page.IsDirty);
@@ -132,7 +137,7 @@ namespace Tests
             Assert.Equal("BF", settings.SnapshotStemAcquisitionParameters.StemDetectorName);
             Assert.Equal(7, settings.DefaultAutoFocusParametersTem.Iterations);
             Assert.Null(templates.GetSavedTemplates(InstrumentMode.Tem).AutoFocusTemplateSettings);
-            Assert.Same(stemTemplate, templates.GetSavedTemplates(InstrumentMode.Stem).AutoEucentricTemplateSettings);
+            Assert.Equal(stemTemplate.Guid, templates.GetSavedTemplates(InstrumentMode.Stem).AutoEucentricTemplateSettings.Guid);
         }
 
         [Fact]
@@ -158,7 +163,7 @@ namespace Tests
             Assert.Equal(0, page.SelectedTabIndex);
 
             var added = Template("Added", InstrumentMode.Eftem);
-            templates.SetTemplates(InstrumentMode.Eftem, added);
+            tileSetTemplates.SetTemplates(fast, fine, stemTemplate, added);
             Assert.Equal(new[] { Guid.Empty, added.Guid }, page.EftemTemplates.Select(t => t.Guid));
         }
 

@@ -32,17 +32,18 @@ namespace Tests
         [Fact]
         public void TemTemplateShowsTheTemplatesValues()
         {
-            var model = new TileSetModelTemEftem(InstrumentMode.Tem, host.Microscope, host.MicroscopeManager, layer, new CetaCameraModel("Ceta") { IsSelected = true });
+            var model = new TileSetModelTemEftem(InstrumentMode.Tem, host.Microscope, host.MicroscopeManager, layer, host.Settings, new CetaCameraModel("Ceta") { IsSelected = true });
             model.SetMagnification(MagnificationModeTem.SA, 8000);
             model.Resolution = null;
             model.StageSettlingTime = null;
+            model.SelectedC2Diameter = model.AvailableC2Values[1].Diameter;
             var view = new TileSetTemplateViewModelTem(new TileSetTemplate { TileLayer = layer }, model, CameraViewModelFactory.Create(model.Camera));
 
             Assert.Equal("4, 3", view.TileColumnsRows);
             Assert.Equal("10 %, 10 %", view.TileOverlap);
             Assert.Equal("Maximum", view.Resolution);
             Assert.Equal("8000x (SA)", view.Magnification);
-            Assert.Equal("None", view.SelectedC2Value);
+            Assert.Equal("50", view.SelectedC2Value);
             Assert.Equal("1 s", view.ExposureTime.ToString());
             Assert.Equal(string.Empty, view.StageSettlingTime.ToString());
             Assert.Equal(4e-6 / 2048, view.TilePixelSize.RawValue, 15);
@@ -53,7 +54,7 @@ namespace Tests
         [Fact]
         public void StemTemplateNeedsItsValuesUnlessItIsAFactoryTemplate()
         {
-            var model = new TileSetModelStem(host.Microscope, host.MicroscopeManager, layer, "HAADF", "BF") { ScanResolution = null, StemMagnificationMode = null };
+            var model = new TileSetModelStem(host.Microscope, host.MicroscopeManager, layer, host.Settings, "HAADF", "BF") { ScanResolution = null, StemMagnificationMode = null };
             var template = new TileSetTemplate { TileLayer = layer };
             var view = new TileSetTemplateViewModelStem(template, model);
 
@@ -92,6 +93,7 @@ namespace Tests
 
             Assert.Equal(JobState.Running, host.Jobs.State);
             Assert.Equal("Acquire Grid 2", host.Jobs.CurrentJob.DisplayName);
+            Assert.Equal("48 MB", editor.TileAcquisitionDiskSpaceNeededInfo);
             Assert.False(editor.AcquireEnabled);
         }
 
@@ -112,14 +114,14 @@ namespace Tests
             messages.Answers.Enqueue(ShowMessageResult.Yes);
             editor.AcquireTiles();
             Assert.Equal("Acquire Grid 2", host.Jobs.CurrentJob.DisplayName);
-            Assert.Empty(host.Jobs.QueuedJobs);
+            Assert.Equal(new[] { "Acquire Grid 2" }, host.Jobs.QueuedJobs.Select(j => j.DisplayName));
             Assert.Equal(2, messages.Shown.Count);
         }
 
         [Fact]
         public void StemAutoFocusDialogLoadsChecksAndAppliesTheFourValues()
         {
-            var model = new TileSetModelStem(host.Microscope, host.MicroscopeManager, layer, "HAADF")
+            var model = new TileSetModelStem(host.Microscope, host.MicroscopeManager, layer, host.Settings, "HAADF")
             {
                 AutoFocusCoarseStep = 2e-6, AutoFocusFineStep = 2e-7, AutoFocusNumberOfSteps = 5, AutoFocusDwellTime = 2e-6,
             };
@@ -143,21 +145,23 @@ namespace Tests
         }
 
         [Fact]
-        public void OlderEditorRefusesAcquisitionWhileDisconnectedOrLayerLocked()
+        public void OlderEditorDisablesAcquireWhileDisconnectedAndWhileTheSystemIsLocked()
         {
             host.TileLayers.TileLayerDataCache.GetOrCreateParameters(layer).CameraName = "Ceta";
             var editor = new TileSetEditViewModel(host.MicroscopeManager, host.TileLayers, Services(), layer, null, host.TileLayers.TileLayerDataCache, null);
+            Assert.True(editor.AcquireEnabled);
+
             host.Microscope.IsConnected = false;
-            layerLocks.SetLocked(layer.Guid, true);
-            host.Jobs.State = JobState.Idle;
-
             Assert.False(editor.AcquireEnabled);
-            Assert.False(editor.AcquireCommand.CanExecute(null));
-
-            layer.AcquireAll();
             host.Microscope.IsConnected = true;
-            host.Jobs.State = JobState.Idle;
-            Assert.Equal("All tiles of the tile set are acquired.", editor.AcquireButtonToolTip);
+            Assert.True(editor.AcquireEnabled);
+
+            using (host.Lock.Lock(this))
+            {
+                Assert.False(editor.AcquireEnabled);
+            }
+
+            Assert.True(editor.AcquireEnabled);
         }
     }
 }

@@ -64,6 +64,11 @@ namespace Maps.Common.PerseusBase
             set
             {
                 state = value;
+                if (value == JobState.Idle && QueuedJobs.Remove(CurrentJob))
+                {
+                    QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
+                }
+
                 StateChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -72,6 +77,7 @@ namespace Maps.Common.PerseusBase
 
         public Old.IJob CurrentJob { get; private set; }
 
+        /// <summary>Gets the jobs to run, the running one first: it leaves the queue when the director turns idle.</summary>
         public IList<Old.IJob> QueuedJobs { get; } = new List<Old.IJob>();
 
         public bool QueueJob(Old.IJob job)
@@ -95,8 +101,6 @@ namespace Maps.Common.PerseusBase
             }
 
             CurrentJob = QueuedJobs[0];
-            QueuedJobs.RemoveAt(0);
-            QueuedJobsChanged?.Invoke(this, EventArgs.Empty);
             CurrentJobChanged?.Invoke(this, new CurrentJobChangedEventArgs(CurrentJob));
             OldCurrentJobChanged?.Invoke(this, new Old.CurrentJobChangedEventArgs(CurrentJob));
             State = JobState.Running;

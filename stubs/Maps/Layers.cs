@@ -106,6 +106,8 @@ namespace Maps.Plugins.Interfaces
     public class TileLayer : Layer, Rendario.Applications.Perseus.Plugin.Interfaces.ITileLayer, INotifyPropertyChanged
     {
         private Rendario.Applications.Perseus.Base.Types.Length tileHfw;
+        private double horizontalOverlap = 0.1;
+        private double verticalOverlap = 0.1;
 
         public TileLayer(uint columns = 1, uint rows = 1)
         {
@@ -118,9 +120,27 @@ namespace Maps.Plugins.Interfaces
 
         public uint Rows { get; private set; }
 
-        public double HorizontalOverlap { get; set; } = 0.1;
+        /// <summary>Gets or sets the overlap of neighbouring tiles, raising its change as "OverlapHorizontal", as the host's tile layer does.</summary>
+        public double HorizontalOverlap
+        {
+            get => horizontalOverlap;
+            set
+            {
+                horizontalOverlap = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("OverlapHorizontal"));
+            }
+        }
 
-        public double VerticalOverlap { get; set; } = 0.1;
+        /// <summary>Gets or sets the overlap of tiles above each other, raising its change as "OverlapVertical".</summary>
+        public double VerticalOverlap
+        {
+            get => verticalOverlap;
+            set
+            {
+                verticalOverlap = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("OverlapVertical"));
+            }
+        }
 
         public int TilePixelWidth { get; set; } = 1024;
 

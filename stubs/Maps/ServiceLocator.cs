@@ -1,6 +1,7 @@
 // Stand-in for the Maps host's service container: hands out the services registered with it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Maps.Plugins.Interfaces
 {
@@ -19,7 +20,9 @@ namespace Maps.Plugins.Interfaces
             return this;
         }
 
-        public T GetService<T>() => services.TryGetValue(typeof(T), out var service) ? (T)service : throw new InvalidOperationException($"No {typeof(T).Name} is registered.");
+        /// <summary>Gets the service registered as T, else a registered service that is a T (one registered under a type that extends T).</summary>
+        public T GetService<T>() => services.TryGetValue(typeof(T), out var service) ? (T)service
+            : services.Values.OfType<T>().DefaultIfEmpty().First() ?? throw new InvalidOperationException($"No {typeof(T).Name} is registered.");
     }
 }
 

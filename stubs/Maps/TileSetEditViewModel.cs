@@ -30,17 +30,22 @@ namespace Maps.Plugins.ViewModels
         protected readonly IEventAggregator eventAggregator;
         protected readonly IViewLookupService viewLookupService;
         protected readonly IMicroscopeManager microscopeManager;
+        private readonly Maps.Plugins.Interfaces.Services.ISystemLockService systemLockService;
 
         protected TileSetEditViewModel(IServiceLocator serviceFactory, IMicroscopeManager microscopeManager, ITileLayer tileLayer, ITileLayerLimits tileLayerLimits)
         {
             eventAggregator = serviceFactory.GetService<IEventAggregator>();
             viewLookupService = serviceFactory.GetService<IViewLookupService>();
+            systemLockService = serviceFactory.GetService<Maps.Plugins.Interfaces.Services.ISystemLockService>();
             this.microscopeManager = microscopeManager;
             CurrentTileLayer = tileLayer;
             if (tileLayer is INotifyPropertyChanged notifying)
             {
                 notifying.PropertyChanged += OnTileLayerPropertyChanged;
             }
+
+            microscopeManager.IsConnectedChanged += OnStateChanged;
+            systemLockService.IsLockedChanged += OnStateChanged;
         }
 
         public ITileLayer CurrentTileLayer { get; }
@@ -96,6 +101,8 @@ namespace Maps.Plugins.ViewModels
                 notifying.PropertyChanged -= OnTileLayerPropertyChanged;
             }
 
+            microscopeManager.IsConnectedChanged -= OnStateChanged;
+            systemLockService.IsLockedChanged -= OnStateChanged;
             Dispose(disposing);
             base.OnDispose(disposing);
         }
@@ -105,6 +112,8 @@ namespace Maps.Plugins.ViewModels
         }
 
         private void OnTileLayerPropertyChanged(object sender, PropertyChangedEventArgs e) => OnCurrentTileLayerPropertyChanged(e.PropertyName);
+
+        private void OnStateChanged(object sender, EventArgs e) => Debounce();
     }
 }
 

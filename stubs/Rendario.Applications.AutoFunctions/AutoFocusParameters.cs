@@ -6,6 +6,7 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
     public class AutoFocusParameters : INotifyPropertyChanged
     {
         private int iterations;
+        private FocusAdjustmentMethod focusMethod;
 
         public AutoFocusParameters()
         {
@@ -14,9 +15,34 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
         public AutoFocusParameters(AutoFocusParameters other)
         {
             iterations = other.iterations;
+            focusMethod = other.focusMethod;
+            DesiredDefocus = other.DesiredDefocus;
+            IterateToDefocus = other.IterateToDefocus;
+            UseAutoStigmate = other.UseAutoStigmate;
+            UseThreeImageMethod = other.UseThreeImageMethod;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        public FocusAdjustmentMethod FocusMethod
+        {
+            get => focusMethod;
+            set
+            {
+                focusMethod = value;
+                OnPropertyChanged(nameof(FocusMethod));
+            }
+        }
+
+        /// <summary>Gets or sets the defocus set after focusing, in meters.</summary>
+        public double DesiredDefocus { get; set; }
+
+        /// <summary>Gets or sets the defocus the focusing iterates to, in meters.</summary>
+        public double IterateToDefocus { get; set; }
+
+        public bool UseAutoStigmate { get; set; }
+
+        public bool UseThreeImageMethod { get; set; }
 
         public int Iterations
         {

@@ -1,8 +1,9 @@
-// Stand-in for the plug-in back end's default auto-function templates: the templates per mode, the selection, saved in memory.
+// Stand-in for the plug-in back end's default auto-function templates: the host's tile-set templates per mode, the selection, saved in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
@@ -52,9 +53,21 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
     public class AutoFunctionsDefaultTemplatesModel : IAutoFunctionsDefaultTemplatesModel
     {
         private static readonly InstrumentMode[] Modes = { InstrumentMode.Tem, InstrumentMode.Eftem, InstrumentMode.Stem };
-        private readonly Dictionary<InstrumentMode, List<AutoFunctionTemplateSettings>> templates = Modes.ToDictionary(m => m, m => new List<AutoFunctionTemplateSettings>());
+        private readonly ITileSetTemplatesService tileSetTemplatesService;
+        private readonly TemTileLayerManager tileLayers;
+        private Dictionary<InstrumentMode, List<AutoFunctionTemplateSettings>> templates;
         private Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selected = Modes.ToDictionary(m => m, m => new SelectedAutoFunctionTemplates());
         private Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> saved = Modes.ToDictionary(m => m, m => new SelectedAutoFunctionTemplates());
+
+        /// <param name="tileSetTemplatesService">The host's tile-set templates, which are the auto-function templates.</param>
+        /// <param name="tileLayers">Where the templates' acquisition parameters are kept.</param>
+        public AutoFunctionsDefaultTemplatesModel(ITileSetTemplatesService tileSetTemplatesService, TemTileLayerManager tileLayers)
+        {
+            this.tileSetTemplatesService = tileSetTemplatesService;
+            this.tileLayers = tileLayers;
+            ReadTemplates();
+            tileSetTemplatesService.TemplatesChanged += OnTemplatesChanged;
+        }
 
         public event EventHandler AvailableAutoFunctionTemplatesChanged;
 
@@ -71,13 +84,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
         public SelectedAutoFunctionTemplates SelectedTemplatesEftem => selected[InstrumentMode.Eftem];
 
         public SelectedAutoFunctionTemplates SelectedTemplatesStem => selected[InstrumentMode.Stem];
-
-        /// <summary>Replaces the templates of a mode, as the template store does when one is added or removed.</summary>
-        public void SetTemplates(InstrumentMode mode, params AutoFunctionTemplateSettings[] newTemplates)
-        {
-            templates[mode] = newTemplates.ToList();
-            AvailableAutoFunctionTemplatesChanged?.Invoke(this, EventArgs.Empty);
-        }
 
         /// <summary>Gets the selection of a mode as last saved.</summary>
         public SelectedAutoFunctionTemplates GetSavedTemplates(InstrumentMode mode) => saved[mode];
@@ -102,6 +108,20 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
         {
             selected = Copy(saved);
             SelectedDefaultAutoFunctionTemplatesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void OnTemplatesChanged(object sender, EventArgs e)
+        {
+            ReadTemplates();
+            AvailableAutoFunctionTemplatesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ReadTemplates()
+        {
+            templates = Modes.ToDictionary(mode => mode, mode => tileSetTemplatesService.Templates
+                .Where(template => template.Mode == Helper.InstrumentModeConverter.InstrumentModeToString(mode))
+                .Select(template => new AutoFunctionTemplateSettings(template.DisplayName, template.Guid, mode, tileLayers.GetTileLayerParametersWithMode(template.TileLayer).Item1))
+                .ToList());
         }
 
         private static Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> Copy(Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selection)

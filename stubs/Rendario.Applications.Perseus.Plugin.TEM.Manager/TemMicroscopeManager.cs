@@ -106,6 +106,21 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         /// <summary>Gets or sets the illuminated area's diameter in meters.</summary>
         public double? IlluminatedArea { get; set; } = 5e-6;
 
+        public ProbeModeTem? ProbeMode { get; set; } = ProbeModeTem.Microprobe;
+
+        /// <summary>Gets or sets the diameter of the inserted C2 aperture in micrometres; 0 when none is inserted.</summary>
+        public double? C2ApertureDiameter { get; set; } = 0;
+
+        public bool EnergyFilterSlitInserted { get; set; }
+
+        /// <summary>Gets or sets the energy-filter slit's width in electronvolts.</summary>
+        public double EnergyFilterSlitWidth { get; set; } = 10;
+
+        public MagnificationModeStem? StemMagnificationMode { get; set; } = MagnificationModeStem.HighMag;
+
+        /// <summary>Gets or sets the STEM camera length in meters.</summary>
+        public double? CameraLength { get; set; } = 0.1;
+
         public string GrabImage(object lockKey, IAcquisitionParameters parameters)
         {
             CheckConnected();

@@ -18,12 +18,17 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         private FocusMethod focusMethod = FocusMethod.FixedFocusAndStageZ;
         private uint? spotSize;
 
-        protected TileSetModelBase(InstrumentMode instrumentMode, Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer)
+        /// <param name="settings">The application settings whose default auto-function parameters of the mode the tile set starts with.</param>
+        protected TileSetModelBase(InstrumentMode instrumentMode, Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer, TemAppSettings settings)
         {
             InstrumentMode = instrumentMode;
             Microscope = microscope;
             MicroscopeManager = microscopeManager;
             TileLayer = tileLayer;
+            var eucentric = instrumentMode == InstrumentMode.Stem ? settings.DefaultAutoEucentricParametersStem
+                : instrumentMode == InstrumentMode.Eftem ? settings.DefaultAutoEucentricParametersEftem : settings.DefaultAutoEucentricParametersTem;
+            FinalStageAngle = eucentric.FinalStageAngle;
+            MaximumZHeightDeviation = eucentric.MaximumZHeightDeviation;
         }
 
         public event EventHandler DigitalCorrectionEnabledChanged;
@@ -153,11 +158,17 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         private bool useEnergyFilterSlit;
         private double energyFilterSlitWidth = 10;
 
-        public TileSetModelTemEftem(InstrumentMode instrumentMode, Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer, params ICameraModel[] cameras)
-            : base(instrumentMode, microscope, microscopeManager, tileLayer)
+        public TileSetModelTemEftem(InstrumentMode instrumentMode, Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer, TemAppSettings settings, params ICameraModel[] cameras)
+            : base(instrumentMode, microscope, microscopeManager, tileLayer, settings)
         {
             AvailableCameras = cameras;
             camera = cameras.FirstOrDefault(c => c.IsSelected) ?? cameras.FirstOrDefault();
+            var focus = instrumentMode == InstrumentMode.Eftem ? settings.DefaultAutoFocusParametersEftem : settings.DefaultAutoFocusParametersTem;
+            AutoFocusFocusMethod = focus.FocusMethod;
+            DesiredDefocus = focus.DesiredDefocus;
+            IterateToDefocus = focus.IterateToDefocus;
+            UseAutoStigmate = focus.UseAutoStigmate;
+            UseThreeImageMethod = focus.UseThreeImageMethod;
         }
 
         public event EventHandler CameraChanged;
@@ -190,9 +201,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             }
         }
 
-        public List<MagnificationTem> AvailableMagnifications { get; } = new List<MagnificationTem>();
-
-        IEnumerable<MagnificationTem> ITileSetModelTemEftem.AvailableMagnifications => AvailableMagnifications;
+        /// <summary>Gets the magnifications of the microscope's table for the tile set's camera.</summary>
+        public IEnumerable<MagnificationTem> AvailableMagnifications => MicroscopeManager.GetMagnificationsForCamera(Camera?.CameraName);
 
         public double? Magnification => magnification;
 
@@ -210,7 +220,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             }
         }
 
-        public IList<IAperture> AvailableC2Values { get; } = new List<IAperture> { new Aperture(0), new Aperture(50e-6), new Aperture(100e-6) };
+        public IList<IAperture> AvailableC2Values { get; } = new List<IAperture> { new Aperture(0), new Aperture(50), new Aperture(100) };
 
         public double? SelectedC2Diameter
         {
@@ -295,6 +305,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             IlluminatedArea = MicroscopeManager.IlluminatedArea;
             Focus = MicroscopeManager.Focus;
             defocus = MicroscopeManager.Defocus;
+            ProbeMode = MicroscopeManager.ProbeMode;
+            SelectedC2Diameter = MicroscopeManager.C2ApertureDiameter;
+            UseEnergyFilterSlit = MicroscopeManager.EnergyFilterSlitInserted;
+            EnergyFilterSlitWidth = MicroscopeManager.EnergyFilterSlitWidth;
             base.ReadFromMicroscopeState();
         }
 
@@ -305,10 +319,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             acquisition.CurrentCamera = Camera?.CameraName;
             if (Magnification != null && MagnificationMode != null)
             {
-                acquisition.CurrentMagnification = new MagnificationTem(-1, Magnification.Value, MagnificationMode.Value);
+                acquisition.CurrentMagnification = AvailableMagnifications.FirstOrDefault(m => m.Equals(MagnificationMode.Value, Magnification.Value)) ?? acquisition.CurrentMagnification;
             }
 
             MicroscopeManager.Defocus = Defocus;
+            MicroscopeManager.ProbeMode = ProbeMode ?? MicroscopeManager.ProbeMode;
+            MicroscopeManager.C2ApertureDiameter = SelectedC2Diameter ?? MicroscopeManager.C2ApertureDiameter;
+            MicroscopeManager.EnergyFilterSlitInserted = UseEnergyFilterSlit;
+            MicroscopeManager.EnergyFilterSlitWidth = EnergyFilterSlitWidth;
         }
 
         protected override void OnFocusingParametersChanged() => FocusingParametersChanged?.Invoke(this, EventArgs.Empty);
@@ -327,9 +345,15 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         private MagnificationModeStem? stemMagnificationMode = MagnificationModeStem.HighMag;
         private ScanResolution? scanResolution = new ScanResolution(1024, 1024);
 
-        public TileSetModelStem(Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer, params string[] detectorNames)
-            : base(InstrumentMode.Stem, microscope, microscopeManager, tileLayer)
+        public TileSetModelStem(Microscope microscope, TemMicroscopeManager microscopeManager, ITileLayer tileLayer, TemAppSettings settings, params string[] detectorNames)
+            : base(InstrumentMode.Stem, microscope, microscopeManager, tileLayer, settings)
         {
+            var focus = settings.DefaultAutoFocusParametersStem;
+            AutoFocusFineSearchOnly = focus.FineSearchOnly;
+            AutoFocusCoarseStep = focus.CoarseStep;
+            AutoFocusFineStep = focus.FineStep;
+            AutoFocusNumberOfSteps = focus.NumberOfSteps;
+            AutoFocusDwellTime = focus.DwellTime;
             StemDetectorParameters = detectorNames.ToDictionary(name => name, name => (IStemDetectorParameters)new StemDetectorParameters());
             foreach (var detector in StemDetectorParameters.Values)
             {
@@ -468,6 +492,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             ScanFieldOfView = MicroscopeManager.Hfw;
             ScanRotation = Angle.FromRadians(MicroscopeManager.ScanRotation.RawValue);
             ObjectiveFocus = MicroscopeManager.Focus;
+            StemMagnificationMode = MicroscopeManager.StemMagnificationMode;
+            CameraLength = MicroscopeManager.CameraLength;
             base.ReadFromMicroscopeState();
         }
 
@@ -476,6 +502,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             base.WriteToMicroscopeState();
             MicroscopeManager.Hfw = ScanFieldOfView ?? MicroscopeManager.Hfw;
             MicroscopeManager.ScanRotation = new Rendario.Types.Angle((ScanRotation ?? Angle.FromRadians(0)).Radians, Rendario.Types.AngleUnit.Radians);
+            MicroscopeManager.StemMagnificationMode = StemMagnificationMode ?? MicroscopeManager.StemMagnificationMode;
+            MicroscopeManager.CameraLength = CameraLength ?? MicroscopeManager.CameraLength;
         }
 
         protected override void OnFocusingParametersChanged() => FocussingParametersChanged?.Invoke(this, EventArgs.Empty);

@@ -94,7 +94,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
     public interface IAperture
     {
-        /// <summary>Gets the diameter in meters; 0 for no aperture.</summary>
+        /// <summary>Gets the diameter in micrometres; 0 for no aperture.</summary>
         double Diameter { get; }
     }
 
@@ -107,7 +107,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public double Diameter { get; }
 
-        public override string ToString() => Diameter == 0 ? "None" : $"{Diameter * 1e6:0} µm";
+        public override string ToString() => Diameter == 0 ? "None" : $"{Diameter:0} µm";
     }
 
     /// <summary>A focus point of a tile set: where it was set and the stage height there.</summary>

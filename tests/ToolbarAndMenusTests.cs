@@ -89,6 +89,7 @@ namespace Tests
             Assert.Empty(host.Images.Images);
 
             ((AcquisitionTem)host.Microscope.AcquisitionTem).UncalibratedMagnifications.Add(5000);
+            host.Dialogs.Answers.Enqueue(Result.Ok);
             host.Snapshots.TakeSnapshotWithoutStageMove();
             Assert.False(host.Microscope.Column.ColumnValvesAreClosed);
             Assert.Equal("Calibration Error: An uncalibrated mode or field of view is selected for TEM. Please select a calibrated mode or field of view.", host.Dialogs.Shown.Last());
@@ -246,6 +247,7 @@ namespace Tests
             host.Selection.SelectLayer(tiles);
             CreateTilingCorrectionDialogViewModel shown = null;
             host.Dialogs.DialogActions.Enqueue(content => shown = (CreateTilingCorrectionDialogViewModel)content);
+            host.Dialogs.Answers.Enqueue(Result.Ok);
 
             menu.SaveAsTilingCorrectionCommand.Execute(null);
 
@@ -294,6 +296,7 @@ namespace Tests
             host.Dialogs.Answers.Enqueue(Result.No);
             menu.ProcessIdpcImageCommand.Execute(null);
             Assert.Empty(host.Idpc.Queued);
+            host.Dialogs.Answers.Enqueue(Result.Yes);
             menu.ProcessIdpcImageCommand.Execute(null);
             Assert.Same(tiles, host.Idpc.Queued.Single());
         }

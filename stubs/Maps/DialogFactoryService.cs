@@ -1,4 +1,4 @@
-// Stand-in for the Maps host's dialog factory: records the dialogs it shows and answers message boxes with what the caller queued.
+// Stand-in for the Maps host's dialog factory: records the dialogs it shows and answers message boxes with what the caller queued (unqueued, only an OK-only box: OK).
 using System;
 using System.Collections.Generic;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageBox;
@@ -48,7 +48,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService
 
     public class DialogFactoryService : IDialogFactoryService
     {
-        /// <summary>Buttons the user presses in message boxes, in order; Ok when none is queued.</summary>
+        /// <summary>Buttons the user presses in message boxes, in order.</summary>
         public Queue<Result> Answers { get; } = new Queue<Result>();
 
         /// <summary>Everything shown, one line each.</summary>
@@ -59,17 +59,19 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService
 
         public IProgressDialogViewModel<IProgressContentViewModel> CreateProgressDialog(string title, string message) => new ProgressDialogViewModel(this, title, message);
 
-        public IMessageBoxDialogViewModel CreateSimpleMessageBoxDialog(string title, string message, ButtonPreset buttons, DialogIcon icon) => new MessageBoxDialogViewModel(this, $"{title}: {message}");
+        public IMessageBoxDialogViewModel CreateSimpleMessageBoxDialog(string title, string message, ButtonPreset buttons, DialogIcon icon) => new MessageBoxDialogViewModel(this, $"{title}: {message}", buttons);
 
         private class MessageBoxDialogViewModel : IMessageBoxDialogViewModel
         {
             private readonly DialogFactoryService factory;
             private readonly string text;
+            private readonly ButtonPreset buttons;
 
-            public MessageBoxDialogViewModel(DialogFactoryService factory, string text)
+            public MessageBoxDialogViewModel(DialogFactoryService factory, string text, ButtonPreset buttons)
             {
                 this.factory = factory;
                 this.text = text;
+                this.buttons = buttons;
             }
 
             public Result ShowDialog()
@@ -77,7 +79,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService
                 lock (factory)
                 {
                     factory.Shown.Add(text);
-                    return factory.Answers.Count > 0 ? factory.Answers.Dequeue() : Result.Ok;
+                    return DialogService.DialogService.Answer(factory.Answers, text, buttons == ButtonPreset.Ok);
                 }
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Maps host's dialog service: records what it shows and answers with what the caller queued.
+// Stand-in for the Maps host's dialog service: records what it shows and answers with what the caller queued; unqueued, only an OK-only message is answered (OK).
 using System;
 using System.Collections.Generic;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs;
@@ -34,7 +34,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
         /// <summary>File names the user picks, in order; null cancels the prompt.</summary>
         public Queue<string> FileAnswers { get; } = new Queue<string>();
 
-        /// <summary>Buttons the user presses in message and content dialogs, in order; Ok when none is queued.</summary>
+        /// <summary>Buttons the user presses in message and content dialogs, in order.</summary>
         public Queue<Result> Answers { get; } = new Queue<Result>();
 
         /// <summary>What the user does in each custom dialog or with each dialog content, in order.</summary>
@@ -56,7 +56,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
         public Result ShowMessage(string title, string message, ButtonPreset messageButtons = ButtonPreset.Ok, DialogIcon dialogIcon = DialogIcon.None)
         {
             Shown.Add($"{title}: {message}");
-            return Answers.Count > 0 ? Answers.Dequeue() : Result.Ok;
+            return Answer($"{title}: {message}", messageButtons == ButtonPreset.Ok);
         }
 
         public void ShowUnexpectedError(string message, Exception exception)
@@ -86,8 +86,21 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
                 DialogActions.Dequeue()(content);
             }
 
-            return Answers.Count > 0 ? Answers.Dequeue() : Result.Ok;
+            return Answer(title, false);
         }
+
+        /// <summary>Gets the queued answer; with none queued, OK to a message whose only button is OK.</summary>
+        internal static Result Answer(Queue<Result> answers, string question, bool okOnly)
+        {
+            if (answers.Count > 0)
+            {
+                return answers.Dequeue();
+            }
+
+            return okOnly ? Result.Ok : throw new InvalidOperationException($"No answer is queued for \"{question}\".");
+        }
+
+        private Result Answer(string question, bool okOnly) => Answer(Answers, question, okOnly);
 
         private FilePromptResults Prompt(string title)
         {

@@ -32,7 +32,7 @@ namespace Rendario.Applications.Perseus.Plugin.Interfaces.Services
 
     public class MessageService : IMessageService
     {
-        /// <summary>Gets the buttons the user presses, in order; Cancel when none is queued.</summary>
+        /// <summary>Gets the buttons the user presses, in order; every message is a question, so each needs one.</summary>
         public Queue<ShowMessageResult> Answers { get; } = new Queue<ShowMessageResult>();
 
         public List<string> Shown { get; } = new List<string>();
@@ -40,7 +40,7 @@ namespace Rendario.Applications.Perseus.Plugin.Interfaces.Services
         public ShowMessageResult ShowMessage(string message, string caption, ShowMessageButtons buttons, ShowMessageImage image)
         {
             Shown.Add($"{caption}: {message}");
-            return Answers.Count > 0 ? Answers.Dequeue() : ShowMessageResult.Cancel;
+            return Answers.Count > 0 ? Answers.Dequeue() : throw new InvalidOperationException($"No answer is queued for \"{caption}: {message}\".");
         }
     }
 

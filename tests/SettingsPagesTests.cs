@@ -69,7 +69,7 @@ namespace Tests
             page.AutoFunctionErrorDialogTimeout = 30;
             page.StemScanOrientationCorrection = "1.5";
             page.StageAxisAngleCorrection = "-2";
-            page.BeamBlankerUnblankSettingTime = new Dwell(500, TimeUnit.Milliseconds);
+            page.BeamBlankerUnblankSettingTime = new Dwell(0.5);
             var saved = TemConfiguration.Current.MicroscopeSettings;
             Assert.True(page.IsDirty);
             Assert.False(saved.UseStageBacklashCorrection);
@@ -99,7 +99,7 @@ namespace Tests
             {
                 "orientation" => () => page.StemScanOrientationCorrection = text,
                 "axis" => () => page.StageAxisAngleCorrection = text,
-                _ => () => page.BeamBlankerUnblankSettingTime = new Dwell(double.Parse(text, CultureInfo.InvariantCulture), TimeUnit.Seconds),
+                _ => () => page.BeamBlankerUnblankSettingTime = new Dwell(double.Parse(text, CultureInfo.InvariantCulture)),
             };
 
             Assert.Equal(message, Assert.Throws<ValidationException>(set).Message);
@@ -112,16 +112,16 @@ namespace Tests
         public void AcquisitionPageImportsEditsAndAppliesValuesParameterSetsAndTemplates()
         {
             var page = ImportedAcquisitionPage();
-            Assert.Equal(500, page.ExposureTime.GetValue(TimeUnit.Milliseconds), 9);
+            Assert.Equal(0.5, page.ExposureTime.RawValue, 9);
             Assert.Equal(new ScanResolution(1024, 1024), page.SelectedScanResolutionStem.Resolution);
             Assert.Equal("HAADF", page.SelectedStemDetector);
             Assert.Equal(new Guid[] { Guid.Empty, fast.Guid, fine.Guid }, page.TemTemplates.Select(t => t.Guid));
             Assert.Equal(fine.Guid, page.SelectedAutoFocusTemplateTem.Guid);
             Assert.Equal(Guid.Empty, page.SelectedAutoEucentricTemplateStem.Guid);
 
-            page.ExposureTime = new Dwell(200, TimeUnit.Milliseconds);
-            page.ExposureTimeEftem = new Dwell(2, TimeUnit.Seconds);
-            page.DwellTime = new Dwell(5, TimeUnit.Microseconds);
+            page.ExposureTime = new Dwell(0.2);
+            page.ExposureTimeEftem = new Dwell(2);
+            page.DwellTime = new Dwell(5e-6);
             page.SelectedScanResolutionStem = new ScanResolutionDisplay(new ScanResolution(2048, 2048));
             page.SelectedStemDetector = "BF";
             page.AutoFocusParametersTem.Iterations = 7;
@@ -204,13 +204,13 @@ namespace Tests
         {
             var page = new SnapshotSettingsViewModel(settings, microscope);
             page.ImportSettings();
-            Assert.Equal(2, page.DwellTime.GetValue(TimeUnit.Microseconds), 9);
+            Assert.Equal(2e-6, page.DwellTime.RawValue, 12);
             page.SelectedStemDetector = "BF";
             Assert.True(page.IsDirty);
 
-            page.ExposureTime = new Dwell(0.1, TimeUnit.Seconds);
-            page.ExposureTimeEftem = new Dwell(300, TimeUnit.Milliseconds);
-            page.DwellTime = new Dwell(1, TimeUnit.Microseconds);
+            page.ExposureTime = new Dwell(0.1);
+            page.ExposureTimeEftem = new Dwell(0.3);
+            page.DwellTime = new Dwell(1e-6);
             page.SelectedScanResolutionStem = page.AvailableScanResolutions.Last();
 
             Assert.Equal(ApplySettingsResult.Applied, page.Apply());

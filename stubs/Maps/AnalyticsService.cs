@@ -1,6 +1,5 @@
 // Stand-in for the Maps host's analytics (e.g. EDS) datasets attached to tile layers.
 using System;
-using System.Runtime.CompilerServices;
 using Maps.Plugins.Interfaces;
 
 namespace Maps.Plugins.Services.AnalyticsService
@@ -24,12 +23,9 @@ namespace Maps.Plugins.Services.AnalyticsService
 
     public static class AnalyticsService
     {
-        private static readonly ConditionalWeakTable<ITileLayer, AnalyticsDataset> Datasets = new ConditionalWeakTable<ITileLayer, AnalyticsDataset>();
+        /// <summary>Gets whether the tile layer has an analytics dataset: none has, as no analytics detector is attached here.</summary>
+        public static bool IsAnalyticsAvailable(this ITileLayer tileLayer) => GetAnalyticsDataset(tileLayer) != null;
 
-        public static void AttachAnalyticsDataset(this ITileLayer tileLayer, AnalyticsDataset dataset) => Datasets.Add(tileLayer, dataset);
-
-        public static bool IsAnalyticsAvailable(this ITileLayer tileLayer) => Datasets.TryGetValue(tileLayer, out _);
-
-        public static AnalyticsDataset GetAnalyticsDataset(this ITileLayer tileLayer) => Datasets.TryGetValue(tileLayer, out var dataset) ? dataset : null;
+        public static AnalyticsDataset GetAnalyticsDataset(this ITileLayer tileLayer) => null;
     }
 }

@@ -10,7 +10,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.Progress
 {
     public interface IProgressContentViewModel
     {
-        string Message { get; }
     }
 }
 
@@ -93,12 +92,9 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService
             {
                 this.factory = factory;
                 text = $"{title}: {message}";
-                Message = message;
             }
 
             public IProgressContentViewModel Content => this;
-
-            public string Message { get; }
 
             public bool IsCancelVisible { get; set; } = true;
 

@@ -1,7 +1,6 @@
-// Stand-in for the Maps host's grid detection: the grid masks found per tile layer, and the host's view model that offers them.
+// Stand-in for the Maps host's grid detection (its service is handed in by the host) and the host's view model that offers the grid masks.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 
@@ -15,20 +14,6 @@ namespace Maps.Plugins.Interfaces.Services
         IList<string> GetGridMasks(ITileLayer tileLayer);
     }
 
-    public class GridDetectionService : IGridDetectionService
-    {
-        private readonly Dictionary<ITileLayer, List<string>> masks = new Dictionary<ITileLayer, List<string>>();
-
-        public event EventHandler GridTileLayersChanged;
-
-        public IList<string> GetGridMasks(ITileLayer tileLayer) => tileLayer != null && masks.TryGetValue(tileLayer, out var found) ? found : new List<string>();
-
-        public void SetGridMasks(ITileLayer tileLayer, params string[] gridMasks)
-        {
-            masks[tileLayer] = gridMasks.ToList();
-            GridTileLayersChanged?.Invoke(this, EventArgs.Empty);
-        }
-    }
 }
 
 namespace Maps.Plugins.ViewModels

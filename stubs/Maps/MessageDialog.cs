@@ -16,7 +16,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageD
     public enum ButtonPreset
     {
         Ok,
-        OK = Ok,
         Ok_Cancel,
         OK_Cancel = Ok_Cancel,
         YesNo,

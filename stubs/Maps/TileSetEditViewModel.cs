@@ -121,9 +121,7 @@ namespace Maps.Plugins.Interfaces.Services
 {
     public class ViewLookupService : IViewLookupService
     {
-        /// <summary>Gets the view (a WPF control) created for each view model type.</summary>
-        public System.Collections.Generic.Dictionary<Type, Func<object>> Views { get; } = new System.Collections.Generic.Dictionary<Type, Func<object>>();
-
-        public Control GetView(Type viewModelType) => Views.TryGetValue(viewModelType, out var create) ? (Control)create() : null;
+        /// <summary>Gets no view: the views are WPF controls, which the stand-in has none of.</summary>
+        public Control GetView(Type viewModelType) => null;
     }
 }

@@ -20,15 +20,12 @@ namespace Maps.Plugins.Interfaces.Workflow
 
         public string Title { get; private set; }
 
-        public ISelectedTileList TileList { get; private set; }
-
         public Func<string, bool> IsNameValid { get; private set; }
 
         public void StartTileSelection(ITileLayer tileLayer, string title, ISelectedTileList tileList, Func<string, bool> isNameValid)
         {
             TileLayer = tileLayer;
             Title = title;
-            TileList = tileList;
             IsNameValid = isNameValid;
         }
     }
@@ -61,8 +58,6 @@ namespace Maps.Plugins.Interfaces.Services
     public class LayerAlignmentWorkflow : IWorkflow
     {
         public IList<Guid> LayerGuids { get; set; }
-
-        public Guid PluginGuid { get; set; }
     }
 
     public class WorkflowService : IWorkflowService
@@ -79,7 +74,7 @@ namespace Maps.Plugins.Interfaces.Services
 
         public void StartLayerAlignment(IList<Guid> layerGuids, ILayer referenceLayer, int alignmentPoints, Guid pluginGuid)
         {
-            Start(new LayerAlignmentWorkflow { LayerGuids = layerGuids, PluginGuid = pluginGuid });
+            Start(new LayerAlignmentWorkflow { LayerGuids = layerGuids });
         }
 
         public void EndWorkflow()

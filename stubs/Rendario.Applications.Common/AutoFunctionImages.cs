@@ -1,6 +1,5 @@
 // Stand-in for the auto-function library's image messages, focus measurements, cross-correlation display data and unit helpers.
 using System;
-using System.Drawing;
 using Maps.Plugins.Interfaces.Services;
 using Rendario.SharedObjects;
 
@@ -52,19 +51,11 @@ namespace Rendario.Applications.Common.Services
     /// <summary>Where the cross correlation of a tilt pair peaks, in the positive image's pixels.</summary>
     public class ImageGraphicData
     {
-        public PointF Peak { get; set; }
     }
 
     public interface ICrossCorrelationHelper
     {
         ImageGraphicData GetCorrelationData(object customData, MicroscopeImage negativeImage, MicroscopeImage positiveImage);
-    }
-
-    /// <summary>Reads the correlation peak the routine attached to the cross-correlation image.</summary>
-    public class CrossCorrelationHelper : ICrossCorrelationHelper
-    {
-        public ImageGraphicData GetCorrelationData(object customData, MicroscopeImage negativeImage, MicroscopeImage positiveImage) =>
-            customData is PointF peak ? new ImageGraphicData { Peak = peak } : null;
     }
 
     public interface ICrossCorrelationImageDataModel

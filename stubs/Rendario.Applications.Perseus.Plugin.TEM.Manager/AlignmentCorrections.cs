@@ -12,7 +12,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         LM,
         Mi,
         SA,
-        Mh,
     }
 
     public class AlignmentCorrection

@@ -11,7 +11,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
     public enum AutoFunctionType
     {
         AutoFocus,
-        Autofocus = AutoFocus,
         Focus = AutoFocus,
         AutoEucentric,
         Eucentric = AutoEucentric,

@@ -6,8 +6,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 {
     public interface IRegistrationQuality
     {
-        bool IsGood { get; }
-
         IReadOnlyList<string> Warnings { get; }
     }
 
@@ -17,8 +15,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         {
             Warnings = warnings;
         }
-
-        public bool IsGood => Warnings.Count == 0;
 
         public IReadOnlyList<string> Warnings { get; }
     }

@@ -184,9 +184,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
             }
         }
 
-        /// <summary>Asks the tile sets of the mode to write their parameters to the microscope.</summary>
-        public void RequestWriteToMicroscope(OmpInstrumentMode mode) => WriteToMicroscope?.Invoke(this, new EventArgs<OmpInstrumentMode>(mode));
-
         private AcquisitionTem Acquisition(InstrumentMode mode) => (AcquisitionTem)(mode == InstrumentMode.Eftem ? microscope.AcquisitionEftem : microscope.AcquisitionTem);
 
         private void CheckConnected()

@@ -51,12 +51,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
     public class TilingCorrection
     {
-        public TilingCorrection(TilingCorrectionKey correctionKey, double scale, Angle angle, IRegistrationQuality quality = null)
+        public TilingCorrection(TilingCorrectionKey correctionKey, double scale, Angle angle)
         {
             CorrectionKey = correctionKey;
             Scale = scale;
             Angle = angle;
-            Quality = quality;
         }
 
         public TilingCorrectionKey CorrectionKey { get; }
@@ -64,9 +63,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public double Scale { get; }
 
         public Angle Angle { get; }
-
-        /// <summary>Gets the registration quality of the tile set the correction was made from, where known.</summary>
-        public IRegistrationQuality Quality { get; }
 
         public override string ToString() => $"{CorrectionKey}: scale {Scale:0.####}, angle {Angle}";
     }
@@ -114,7 +110,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public void AddCorrection(TilingCorrectionKey key, double scale, Angle angle, RegistrationQuality quality)
         {
             corrections.RemoveAll(c => c.CorrectionKey.Equals(key));
-            corrections.Add(new TilingCorrection(key, scale, angle, quality));
+            corrections.Add(new TilingCorrection(key, scale, angle));
         }
 
         public void SaveCorrections(List<TilingCorrection> newCorrections) => corrections = newCorrections.ToList();

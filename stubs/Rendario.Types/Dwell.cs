@@ -7,8 +7,6 @@ namespace Rendario.Types
     public enum TimeUnit
     {
         Seconds,
-        Milliseconds,
-        Microseconds,
     }
 
     public class Dwell
@@ -41,13 +39,13 @@ namespace Rendario.Types
 
         public Dwell(double value, TimeUnit unit)
         {
-            RawValue = value * Factor(unit);
+            RawValue = value;
         }
 
         /// <summary>Gets the time in seconds.</summary>
         public double RawValue { get; }
 
-        public double GetValue(TimeUnit unit) => RawValue / Factor(unit);
+        public double GetValue(TimeUnit unit) => RawValue;
 
         public override string ToString() => ToString("0.###");
 
@@ -74,15 +72,5 @@ namespace Rendario.Types
         public static bool operator <=(Dwell a, Dwell b) => a.RawValue <= b.RawValue;
 
         public static bool operator >=(Dwell a, Dwell b) => a.RawValue >= b.RawValue;
-
-        private static double Factor(TimeUnit unit)
-        {
-            switch (unit)
-            {
-                case TimeUnit.Milliseconds: return 1e-3;
-                case TimeUnit.Microseconds: return 1e-6;
-                default: return 1;
-            }
-        }
     }
 }

@@ -8,9 +8,6 @@ namespace Rendario.Types
     public enum LinearUnit
     {
         Meters,
-        Millimeters,
-        Micrometers,
-        Nanometers,
     }
 
     public class Length
@@ -24,7 +21,7 @@ namespace Rendario.Types
 
         public Length(double value, LinearUnit unit)
         {
-            RawValue = value * Factor(unit);
+            RawValue = value;
         }
 
         public Length(string text)
@@ -41,7 +38,7 @@ namespace Rendario.Types
 
         public double RawValue { get; }
 
-        public double GetValue(LinearUnit unit) => RawValue / Factor(unit);
+        public double GetValue(LinearUnit unit) => RawValue;
 
         public override string ToString() => ToString("0.###");
 
@@ -64,24 +61,9 @@ namespace Rendario.Types
 
         public static Length operator -(Length a, Length b) => new Length(a.RawValue - b.RawValue);
 
-        public static bool operator <(Length a, Length b) => a.RawValue < b.RawValue;
-
-        public static bool operator >(Length a, Length b) => a.RawValue > b.RawValue;
-
         public static bool operator <=(Length a, Length b) => a.RawValue <= b.RawValue;
 
         public static bool operator >=(Length a, Length b) => a.RawValue >= b.RawValue;
-
-        private static double Factor(LinearUnit unit)
-        {
-            switch (unit)
-            {
-                case LinearUnit.Millimeters: return 1e-3;
-                case LinearUnit.Micrometers: return 1e-6;
-                case LinearUnit.Nanometers: return 1e-9;
-                default: return 1;
-            }
-        }
     }
 }
 

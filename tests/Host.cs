@@ -7,7 +7,6 @@ using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.NotificationsService;
 using Maps.Plugins.Services.Layers.DataCache;
 using Rendario.Applications.Perseus.Base.Types;
-using Rendario.Applications.Perseus.Plugin.TEM.HealthMonitoring;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
@@ -36,7 +35,6 @@ namespace Tests
         public readonly TilingCorrectionsService TilingCorrections = new TilingCorrectionsService();
         public readonly StitchingService Stitching = new StitchingService();
         public readonly IdpcProcessingService Idpc = new IdpcProcessingService();
-        public readonly AutoFunctionsReporter Reporter = new AutoFunctionsReporter();
         public readonly LayersManagerService Layers;
         public readonly ImageDataService Images;
         public readonly TemTileLayerManager TileLayers;
@@ -61,7 +59,7 @@ namespace Tests
         }
 
         public ToolbarViewModel Toolbar() => new ToolbarViewModel(MicroscopeManager, Snapshots, Alignment, Selection, new DispatcherService(), Lock, Jobs, Project, Layers,
-            Microscope, DialogFactory, Notifications, Templates, Settings, Reporter, null);
+            Microscope, DialogFactory, Notifications, Templates, Settings, null, null);
 
         public ViewerContextMenuViewModel ViewerMenu() => new ViewerContextMenuViewModel(MicroscopeManager, Microscope, TileLayers, TemplateManager, Settings, Selection,
             new DispatcherService(), Lock, Viewer, Jobs, Snapshots, Layers, StemLayers);

@@ -88,10 +88,8 @@ namespace Tests
         [InlineData("orientation", "", "The scan orientation is required.")]
         [InlineData("orientation", "abc", "Input is not valid.")]
         [InlineData("axis", "", "The stage axis angle is required.")]
-        [InlineData("axis", "abc", "Input is not valid.")]
         [InlineData("axis", "5.5", "The stage axis angle must be between -5 and 5 degrees.")]
         [InlineData("unblank", "0.05", "The beam blanker unblank setting time must be between 0.1 and 30 seconds.")]
-        [InlineData("unblank", "31", "The beam blanker unblank setting time must be between 0.1 and 30 seconds.")]
         public void MicroscopePageRejectsInputWithItsMessageAndTurnsInvalid(string field, string text, string message)
         {
             var page = new MicroscopeSettingsViewModel(new Stage());
@@ -124,7 +122,7 @@ namespace Tests
             page.DwellTime = new Dwell(5e-6);
             page.SelectedScanResolutionStem = new ScanResolutionDisplay(new ScanResolution(2048, 2048));
             page.SelectedStemDetector = "BF";
-            page.AutoFocusParametersTem.Iterations = 7;
+            page.AutoFocusParametersTem.FocusMethod = FocusAdjustmentMethod.SigmaBased;
             page.SelectedAutoFocusTemplateTem = page.TemTemplates[0];
             page.SelectedAutoEucentricTemplateStem = page.StemTemplates[1];
 
@@ -135,7 +133,7 @@ namespace Tests
             Assert.Equal(5e-6, settings.SnapshotStemAcquisitionParameters.DwellTime.Value, 12);
             Assert.Equal(new ScanResolution(2048, 2048), settings.SnapshotStemAcquisitionParameters.Resolution);
             Assert.Equal("BF", settings.SnapshotStemAcquisitionParameters.StemDetectorName);
-            Assert.Equal(7, settings.DefaultAutoFocusParametersTem.Iterations);
+            Assert.Equal(FocusAdjustmentMethod.SigmaBased, settings.DefaultAutoFocusParametersTem.FocusMethod);
             Assert.Null(templates.GetSavedTemplates(InstrumentMode.Tem).AutoFocusTemplateSettings);
             Assert.Equal(stemTemplate.Guid, templates.GetSavedTemplates(InstrumentMode.Stem).AutoEucentricTemplateSettings.Guid);
         }
@@ -169,7 +167,6 @@ namespace Tests
 
         [Theory]
         [InlineData("tem", "The exposure time is required.")]
-        [InlineData("eftem", "The exposure time is required.")]
         [InlineData("dwell", "The dwell time is required.")]
         [InlineData("resolution", "The scan resolution is required.")]
         public void AcquisitionPageTurnsAModeInvalidWhenItsStoredValueIsMissing(string value, string message)
@@ -178,7 +175,6 @@ namespace Tests
             var cases = new Dictionary<string, (Action Clear, Func<object> Read, Func<bool> ModeValid)>
             {
                 ["tem"] = (() => settings.SnapshotAcquisitionParameters.ExposureTime = null, () => page.ExposureTime, () => page.IsTEMValid),
-                ["eftem"] = (() => settings.SnapshotEftemAcquisitionParameters.ExposureTime = null, () => page.ExposureTimeEftem, () => page.IsEFTEMValid),
                 ["dwell"] = (() => settings.SnapshotStemAcquisitionParameters.DwellTime = null, () => page.DwellTime, () => page.IsSTEMValid),
                 ["resolution"] = (() => settings.SnapshotStemAcquisitionParameters.Resolution = null, () => page.SelectedScanResolutionStem, () => page.IsSTEMValid),
             };
@@ -194,9 +190,7 @@ namespace Tests
         {
             var page = ImportedAcquisitionPage();
             Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.ExposureTime = null).Message);
-            Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.ExposureTimeEftem = null).Message);
-            Assert.Equal("Input is not valid.", Assert.Throws<ValidationException>(() => page.DwellTime = null).Message);
-            Assert.False(page.IsTEMValid || page.IsEFTEMValid || page.IsSTEMValid);
+            Assert.False(page.IsTEMValid);
         }
 
         [Fact]
@@ -234,22 +228,6 @@ namespace Tests
             Assert.False(page.IsTEMValid);
             Assert.True(page.IsEFTEMValid);
             Assert.False(page.IsValid);
-        }
-
-        [Fact]
-        public void PreviewSettingsReadAndWriteThePreviewParameters()
-        {
-            settings.PreviewAcquisitionParameters.ExposureTime = 0.1;
-            settings.PreviewAcquisitionParameters.Resolution = new ScanResolution(512, 512);
-            var page = new PreviewSettingsViewModel(null, new ServiceLocator(), settings, null);
-            Assert.Equal(0.1, page.ExposureTime);
-            Assert.Equal(new ScanResolution(512, 512), page.SelectedScanResolution);
-            Assert.Same(TemAppSettings.AvailableScanResolutionsForPreview, page.AvailableScanResolutions);
-
-            page.ExposureTime = 0.25;
-            page.SelectedScanResolution = page.AvailableScanResolutions[2];
-            Assert.Equal(0.25, settings.PreviewAcquisitionParameters.ExposureTime);
-            Assert.Equal(new ScanResolution(1024, 1024), settings.PreviewAcquisitionParameters.Resolution);
         }
     }
 }

@@ -5,7 +5,8 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 {
     public class AutoEucentricParameters : INotifyPropertyChanged
     {
-        private int iterations;
+        private double finalStageAngle = 15 * System.Math.PI / 180;
+        private double maximumZHeightDeviation = 1e-6;
 
         public AutoEucentricParameters()
         {
@@ -13,26 +14,31 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 
         public AutoEucentricParameters(AutoEucentricParameters other)
         {
-            iterations = other.iterations;
-            FinalStageAngle = other.FinalStageAngle;
-            MaximumZHeightDeviation = other.MaximumZHeightDeviation;
+            finalStageAngle = other.finalStageAngle;
+            maximumZHeightDeviation = other.maximumZHeightDeviation;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Gets or sets the stage angle the routine ends at, in radians.</summary>
-        public double FinalStageAngle { get; set; } = 15 * System.Math.PI / 180;
-
-        /// <summary>Gets or sets the largest Z-height deviation the routine accepts, in meters.</summary>
-        public double MaximumZHeightDeviation { get; set; } = 1e-6;
-
-        public int Iterations
+        public double FinalStageAngle
         {
-            get => iterations;
+            get => finalStageAngle;
             set
             {
-                iterations = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Iterations)));
+                finalStageAngle = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(FinalStageAngle)));
+            }
+        }
+
+        /// <summary>Gets or sets the largest Z-height deviation the routine accepts, in meters.</summary>
+        public double MaximumZHeightDeviation
+        {
+            get => maximumZHeightDeviation;
+            set
+            {
+                maximumZHeightDeviation = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MaximumZHeightDeviation)));
             }
         }
     }

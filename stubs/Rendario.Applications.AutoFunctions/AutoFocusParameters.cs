@@ -5,7 +5,6 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 {
     public class AutoFocusParameters : INotifyPropertyChanged
     {
-        private int iterations;
         private FocusAdjustmentMethod focusMethod;
 
         public AutoFocusParameters()
@@ -14,7 +13,6 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 
         public AutoFocusParameters(AutoFocusParameters other)
         {
-            iterations = other.iterations;
             focusMethod = other.focusMethod;
             DesiredDefocus = other.DesiredDefocus;
             IterateToDefocus = other.IterateToDefocus;
@@ -44,16 +42,6 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 
         public bool UseThreeImageMethod { get; set; }
 
-        public int Iterations
-        {
-            get => iterations;
-            set
-            {
-                iterations = value;
-                OnPropertyChanged(nameof(Iterations));
-            }
-        }
-
-        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        private void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 }

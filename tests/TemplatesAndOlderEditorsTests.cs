@@ -145,7 +145,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OlderEditorDisablesAcquireWhileDisconnectedAndWhileTheSystemIsLocked()
+        public void OlderEditorDisablesAcquireWhileDisconnectedOrLocked()
         {
             host.TileLayers.TileLayerDataCache.GetOrCreateParameters(layer).CameraName = "Ceta";
             var editor = new TileSetEditViewModel(host.MicroscopeManager, host.TileLayers, Services(), layer, null, host.TileLayers.TileLayerDataCache, null);
@@ -162,6 +162,9 @@ namespace Tests
             }
 
             Assert.True(editor.AcquireEnabled);
+            layerLocks.SetLocked(layer.Guid, true);
+            host.Microscope.IsConnected = true;
+            Assert.False(editor.AcquireCommand.CanExecute(null));
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
         public Result ShowMessage(string title, string message, ButtonPreset messageButtons = ButtonPreset.Ok, DialogIcon dialogIcon = DialogIcon.None)
         {
             Shown.Add($"{title}: {message}");
-            return Answer($"{title}: {message}", messageButtons == ButtonPreset.Ok);
+            return Answer(Answers, $"{title}: {message}", messageButtons == ButtonPreset.Ok);
         }
 
         public void ShowUnexpectedError(string message, Exception exception)
@@ -86,7 +86,7 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
                 DialogActions.Dequeue()(content);
             }
 
-            return Answer(title, false);
+            return Answer(Answers, title, false);
         }
 
         /// <summary>Gets the queued answer; with none queued, OK to a message whose only button is OK.</summary>
@@ -99,8 +99,6 @@ namespace Maps.Plugins.Interfaces.Services.DialogService
 
             return okOnly ? Result.Ok : throw new InvalidOperationException($"No answer is queued for \"{question}\".");
         }
-
-        private Result Answer(string question, bool okOnly) => Answer(Answers, question, okOnly);
 
         private FilePromptResults Prompt(string title)
         {

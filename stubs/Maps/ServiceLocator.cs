@@ -22,7 +22,7 @@ namespace Maps.Plugins.Interfaces
 
         /// <summary>Gets the service registered as T, else a registered service that is a T (one registered under a type that extends T).</summary>
         public T GetService<T>() => services.TryGetValue(typeof(T), out var service) ? (T)service
-            : services.Values.OfType<T>().DefaultIfEmpty().First() ?? throw new InvalidOperationException($"No {typeof(T).Name} is registered.");
+            : services.Values.OfType<T>().FirstOrDefault() ?? throw new InvalidOperationException($"No {typeof(T).Name} is registered.");
     }
 }
 

@@ -5,8 +5,8 @@ namespace Rendario.Applications.AutoFunctions.Datamodel
 {
     public class AutoEucentricParameters : INotifyPropertyChanged
     {
-        private double finalStageAngle = 15 * System.Math.PI / 180;
-        private double maximumZHeightDeviation = 1e-6;
+        private double finalStageAngle;
+        private double maximumZHeightDeviation;
 
         public AutoEucentricParameters()
         {

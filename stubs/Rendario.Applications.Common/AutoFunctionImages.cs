@@ -48,7 +48,7 @@ namespace Rendario.Applications.Common.Types
 
 namespace Rendario.Applications.Common.Services
 {
-    /// <summary>Where the cross correlation of a tilt pair peaks, in the positive image's pixels.</summary>
+    /// <summary>The graphics drawn over a cross-correlation image.</summary>
     public class ImageGraphicData
     {
     }

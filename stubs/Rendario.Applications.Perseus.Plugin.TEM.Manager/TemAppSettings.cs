@@ -31,16 +31,19 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
 
         public PreviewAcquisitionParameters PreviewAcquisitionParameters { get; } = new PreviewAcquisitionParameters();
 
-        public AutoEucentricParameters DefaultAutoEucentricParametersTem { get; set; } = new AutoEucentricParameters();
+        public AutoEucentricParameters DefaultAutoEucentricParametersTem { get; set; } = DefaultAutoEucentricParameters();
 
-        public AutoEucentricParameters DefaultAutoEucentricParametersEftem { get; set; } = new AutoEucentricParameters();
+        public AutoEucentricParameters DefaultAutoEucentricParametersEftem { get; set; } = DefaultAutoEucentricParameters();
 
-        public AutoEucentricParameters DefaultAutoEucentricParametersStem { get; set; } = new AutoEucentricParameters();
+        public AutoEucentricParameters DefaultAutoEucentricParametersStem { get; set; } = DefaultAutoEucentricParameters();
 
         public AutoFocusParameters DefaultAutoFocusParametersTem { get; set; } = new AutoFocusParameters();
 
         public AutoFocusParameters DefaultAutoFocusParametersEftem { get; set; } = new AutoFocusParameters();
 
         public AutoFocusParametersStem DefaultAutoFocusParametersStem { get; set; } = new AutoFocusParametersStem();
+
+        private static AutoEucentricParameters DefaultAutoEucentricParameters() =>
+            new AutoEucentricParameters { FinalStageAngle = FinalStageAngle * System.Math.PI / 180, MaximumZHeightDeviation = MaximumZHeightDeviation };
     }
 }

@@ -37,6 +37,7 @@ namespace Rendario.Types
             RawValue = double.Parse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.CurrentCulture) * Array.Find(Prefixes, p => p.Symbol == unit).Factor;
         }
 
+        /// <param name="unit">The value's unit: seconds, the only one the callers use.</param>
         public Dwell(double value, TimeUnit unit)
         {
             RawValue = value;

@@ -19,6 +19,7 @@ namespace Rendario.Types
             RawValue = meters;
         }
 
+        /// <param name="unit">The value's unit: meters, the only one the callers use.</param>
         public Length(double value, LinearUnit unit)
         {
             RawValue = value;

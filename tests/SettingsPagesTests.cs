@@ -152,6 +152,7 @@ namespace Tests
         public void AcquisitionPageFollowsTheMicroscopeAndTheTemplateModel()
         {
             settings.SnapshotStemAcquisitionParameters.StemDetectorName = "DF4";
+            templates.SelectedTemplatesTem.AutoEucentricTemplateSettings = templates.TemTemplates[0];
             var page = ImportedAcquisitionPage();
             Assert.Equal("HAADF", page.SelectedStemDetector);
 
@@ -161,8 +162,11 @@ namespace Tests
             Assert.Equal(0, page.SelectedTabIndex);
 
             var added = Template("Added", InstrumentMode.Eftem);
-            tileSetTemplates.SetTemplates(fast, fine, stemTemplate, added);
+            tileSetTemplates.SetTemplates(fast, stemTemplate, added);
             Assert.Equal(new[] { Guid.Empty, added.Guid }, page.EftemTemplates.Select(t => t.Guid));
+            Assert.Contains(page.SelectedAutoEucentricTemplateTem, page.TemTemplates);
+            Assert.Equal(fast.Guid, page.SelectedAutoEucentricTemplateTem.Guid);
+            Assert.Same(page.TemTemplates[0], page.SelectedAutoFocusTemplateTem);
         }
 
         [Theory]

@@ -122,6 +122,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions
                 .Where(template => template.Mode == Helper.InstrumentModeConverter.InstrumentModeToString(mode))
                 .Select(template => new AutoFunctionTemplateSettings(template.DisplayName, template.Guid, mode, tileLayers.GetTileLayerParametersWithMode(template.TileLayer).Item1))
                 .ToList());
+            foreach (InstrumentMode mode in Modes)
+            {
+                foreach (SelectedAutoFunctionTemplates choice in new[] { selected[mode], saved[mode] })
+                {
+                    choice.AutoFocusTemplateSettings = templates[mode].Find(t => t.Guid == choice.AutoFocusTemplateSettings?.Guid);
+                    choice.AutoEucentricTemplateSettings = templates[mode].Find(t => t.Guid == choice.AutoEucentricTemplateSettings?.Guid);
+                }
+            }
         }
 
         private static Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> Copy(Dictionary<InstrumentMode, SelectedAutoFunctionTemplates> selection)

@@ -44,6 +44,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.Manager
         public AutoFocusParametersStem DefaultAutoFocusParametersStem { get; set; } = new AutoFocusParametersStem();
 
         private static AutoEucentricParameters DefaultAutoEucentricParameters() =>
-            new AutoEucentricParameters { FinalStageAngle = FinalStageAngle * System.Math.PI / 180, MaximumZHeightDeviation = MaximumZHeightDeviation };
+            new AutoEucentricParameters { FinalStageAngle = Angle.FromDegrees(FinalStageAngle).Radians, MaximumZHeightDeviation = MaximumZHeightDeviation };
     }
 }

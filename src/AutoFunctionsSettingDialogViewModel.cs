@@ -100,12 +100,12 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             var baseTitle = Resources.AutoFunctionsSettingDialogViewModel_GenerateWindowName_AdvancedAutoFunctionSettings_Title;
             displayName = displayName ?? String.Empty;
-            var maxDisplayNameLen = maxLength - baseTitle.Length;
+            var maxDisplayNameLen = maxLength - baseTitle.Length - " ()".Length;
             if (displayName.Length > maxDisplayNameLen && displayName.Length > 4)
             {
                 displayName = displayName.Length <= maxDisplayNameLen
                                   ? displayName
-                                  : displayName.Substring(0, maxDisplayNameLen) + "...";
+                                  : displayName.Substring(0, Math.Max(0, maxDisplayNameLen - "...".Length)) + "...";
             }
 
             return baseTitle + " (" + displayName + ")";

@@ -695,8 +695,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             if (rawImage != null && height > 0 && width > 0)
             {
-                var widthRatio = height / (double)rawImage.Size.Width;
-                var heightRatio = width / (double)rawImage.Size.Height;
+                var widthRatio = width / (double)rawImage.Size.Width;
+                var heightRatio = height / (double)rawImage.Size.Height;
                 return (widthRatio, heightRatio);
             }
             else

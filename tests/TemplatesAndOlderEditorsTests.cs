@@ -65,6 +65,7 @@ namespace Tests
 
             template.IsFactory = true;
             Assert.Null(view.SelectedMagnificationMode);
+            Assert.Null(new TileSetTemplateViewModelStem(new TileSetTemplate(), model).TotalArea);
         }
 
         [Fact]
@@ -87,6 +88,10 @@ namespace Tests
             Assert.Equal(4e-6, layer.TileHfw.Meters, 12);
             editor.StageZEnabled = true;
             Assert.Equal(0, editor.StageZ);
+            host.MicroscopeManager.IsThreeLensCondensorMode = true;
+            editor.IntensityEnabled = true;
+            editor.IllAreaOrIntensity = null;
+            Assert.Null(parameters.IlluminatedArea);
             Assert.True(editor.AcquireEnabled);
 
             editor.AcquireCommand.Execute(null);
@@ -116,6 +121,12 @@ namespace Tests
             Assert.Equal("Acquire Grid 2", host.Jobs.CurrentJob.DisplayName);
             Assert.Equal(new[] { "Acquire Grid 2" }, host.Jobs.QueuedJobs.Select(j => j.DisplayName));
             Assert.Equal(2, messages.Shown.Count);
+
+            editor.Dispose();
+            var changes = 0;
+            editor.PropertyChanged += (sender, e) => changes++;
+            host.Jobs.QueueJob(waiting);
+            Assert.Equal(0, changes);
         }
 
         [Fact]

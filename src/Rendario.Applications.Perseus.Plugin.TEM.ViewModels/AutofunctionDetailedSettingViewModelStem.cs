@@ -196,6 +196,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 		{
 			IsClosed = true;
 			IsClosing = false;
+			if (Content != null)
+			{
+				((TileSetViewModelStem)Content).PropertyChanged -= OnPropertyChanged;
+			}
 			OnClosed();
 		}
 

@@ -808,6 +808,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             this.OnPropertyChanged("ExposureTime");
         }
 
+        protected override void OnDispose(bool disposing)
+        {
+            this.jobDirector.CurrentJobChanged -= jobDirector_CurrentJobChanged;
+            this.jobDirector.QueuedJobsChanged -= jobDirector_QueuedJobsChanged;
+            this.jobDirector.StateChanged -= jobDirector_StateChanged;
+            base.OnDispose(disposing);
+        }
+
         #endregion
 
         #region Private methods

@@ -47,6 +47,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         protected readonly IDialogFactoryService dialogFactoryService;
 
         private readonly IJobDirector jobDirector;
+        private readonly IMicroscope microscope;
+        private readonly IGridDetectionService gridDetectionService;
         private static readonly Length LengthMax = new Length(0.01, LinearUnit.Meters);
         private static readonly Length LengthMin = new Length(-0.01, LinearUnit.Meters);
         private readonly Limits<Length> defocusLimits = new Limits<Length>() { Max = LengthMax, Min = LengthMin };
@@ -92,6 +94,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             this.tileSetModel.OpticsParametersChanged += OnOpticsParametersChanged;
             this.tileSetModel.FocusingParametersChanged += OnFocusingParametersChanged;
             ((ITemTileSetModel)this.tileSetModel).DigitalCorrectionEnabledChanged += OnDigitalCorrectionChanged;
+            this.microscope = microscope;
             if (microscope != null)
             {
                 microscope.InstrumentModeChanged += OnInstrumentModeChanged;
@@ -118,7 +121,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
             PopulateAutoFunctions();
 
-            gridDetectionService.GridTileLayersChanged += (o, e) => UpdateState();
+            this.gridDetectionService = gridDetectionService;
+            gridDetectionService.GridTileLayersChanged += OnStateChanged;
             GridMaskSelectionVm = new GridMaskViewModel(gridDetectionService, layersManagerService);
 
             this.jobDirector = jobDirector;
@@ -130,7 +134,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
             this.backgroundTask = backgroundTask;
 
-            this.systemLockService.IsLockedChanged += (o, e) => UpdateState();
+            this.systemLockService.IsLockedChanged += OnStateChanged;
 
             AcqParamsFromMicroscopeStateCommand = new MapsCommand(
                 _ => ReadAcqParamsFromMicroscopeState(),
@@ -522,7 +526,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             }
             set
             {
-                tileSetModel.StageZ = value.RawValue;
+                tileSetModel.StageZ = value?.RawValue;
                 OnPropertyChanged("StageZ");
             }
         }
@@ -705,6 +709,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             UpdateState();
         }
 
+        private void OnStateChanged(object sender, EventArgs e) => UpdateState();
+
         private void OnDigitalCorrectionChanged(object sender, EventArgs e)
         {
             OnPropertyChanged("ImageCorrectionEnabled");
@@ -738,6 +744,19 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 {
                     microscopeManager.WriteToMicroscope -= MicroscopeManager_WriteToMicroscope;
                 }
+                if (microscope != null)
+                {
+                    microscope.InstrumentModeChanged -= OnInstrumentModeChanged;
+                }
+                if (autoFunctionsDefaultTemplatesModel != null)
+                {
+                    autoFunctionsDefaultTemplatesModel.SelectedDefaultAutoFunctionTemplatesChanged -= AutoFunctionsDefaultTemplatesModel_OnSelectedTemplatesChanged;
+                }
+                gridDetectionService.GridTileLayersChanged -= OnStateChanged;
+                jobDirector.CurrentJobChanged -= JobDirector_CurrentJobChanged;
+                jobDirector.QueuedJobsChanged -= JobDirector_QueuedJobsChanged;
+                jobDirector.StateChanged -= JobDirector_StateChanged;
+                systemLockService.IsLockedChanged -= OnStateChanged;
                 interpolation?.HideFpInterpolation(viewerObjectsService);
                 interpolation = null;
             }

@@ -100,7 +100,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// <summary>
         /// Gets the tile pixelsize (because tilehfw only shows display value with 1 fraction figure this does not always lead to the correct tile pixel size).
         /// </summary>
-        public Length TilePixelSize => this.tileLayer.TilePixelWidth == 0 ? new Length(0, LinearUnit.Meters) : this.TileHfw / this.tileLayer.TilePixelWidth;
+        public Length TilePixelSize => this.tileLayer == null ? null : this.tileLayer.TilePixelWidth == 0 ? new Length(0, LinearUnit.Meters) : this.TileHfw / this.tileLayer.TilePixelWidth;
         /// <summary>
         /// Gets the dwell time.
         /// </summary>
@@ -149,6 +149,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
+                if (tileLayer == null)
+                {
+                    return null;
+                }
+
                 var width = Maps.Common.TilingMath.StagePositioning.GetTotalSize(tileLayer.Columns, tileLayer.TileHfw.ToRendarioType(), new Percentage((double)tileLayer.HorizontalOverlap * 100));
                 
                 var vfw= tileLayer.TileVfw.ToRendarioType();

@@ -355,7 +355,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
                 if (microscopeManager.IsThreeLensCondensorMode)
                 {
-                    acqParams.IlluminatedArea = Rendario.Applications.Perseus.Base.Types.Length.FromMicrometers(value.Value).Meters;
+                    acqParams.IlluminatedArea = value == null ? (double?)null : Rendario.Applications.Perseus.Base.Types.Length.FromMicrometers(value.Value).Meters;
                 }
                 else
                 {
@@ -661,6 +661,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             OnPropertyChanged("AvailableResolutions");
             OnPropertyChanged("TotalArea");
             OnPropertyChanged("ExposureTime");
+        }
+
+        protected override void OnDispose(bool disposing)
+        {
+            jobDirector.CurrentJobChanged -= jobDirector_CurrentJobChanged;
+            jobDirector.QueuedJobsChanged -= jobDirector_QueuedJobsChanged;
+            jobDirector.StateChanged -= jobDirector_StateChanged;
+            base.OnDispose(disposing);
         }
 
         #endregion

@@ -38,6 +38,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         private readonly IViewerObjectsService viewerObjectsService;
         private readonly IDialogFactoryService dialogFactoryService;
         private readonly IJobDirector jobDirector;
+        private readonly Manager.MicroscopeAbstraction.IMicroscope microscope;
+        private readonly IGridDetectionService gridDetectionService;
         private readonly ITileSetModelTem tileSetModel;
         private readonly CameraViewModel unavailableCamera;
         private readonly IInstrumentConfigurationModel instrumentConfigurationModel;
@@ -97,6 +99,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             this.tileSetModel.FocusingParametersChanged += OnFocusingParametersChanged;
             this.tileSetModel.DigitalCorrectionEnabledChanged += OnDigitalCorrectionChanged;
 
+            this.microscope = microscope;
             if (microscope != null)
             {
                 microscope.InstrumentModeChanged += OnInstrumentModeChanged;
@@ -127,7 +130,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
             PopulateAutoFunctions();
 
-            gridDetectionService.GridTileLayersChanged += (o, e) => UpdateState();
+            this.gridDetectionService = gridDetectionService;
+            gridDetectionService.GridTileLayersChanged += OnStateChanged;
 
             GridMaskSelectionVm = new GridMaskViewModel(gridDetectionService, layersManagerService);
 
@@ -137,7 +141,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             jobDirector.StateChanged += JobDirector_StateChanged;
 
             this.backgroundTask = backgroundTask;
-            this.systemLockService.IsLockedChanged += (o, e) => UpdateState();
+            this.systemLockService.IsLockedChanged += OnStateChanged;
 
             AcqParamsFromMicroscopeStateCommand = new RelayCommand(param => ReadAcqParamsFromMicroscopeState());
             AcqParamsToMicroscopeStateCommand = new RelayCommand(param => WriteAcqParamsToMicroscopeState());
@@ -367,7 +371,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 : new Length(tileSetModel.StageZ.Value, LinearUnit.Meters);
             set
             {
-                tileSetModel.StageZ = value.RawValue;
+                tileSetModel.StageZ = value?.RawValue;
                 OnPropertyChanged();
             }
         }
@@ -521,6 +525,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             UpdateState();
         }
 
+        private void OnStateChanged(object sender, EventArgs e) => UpdateState();
+
         private void OnDigitalCorrectionChanged(object sender, EventArgs e)
         {
             OnPropertyChanged(nameof(ImageCorrectionEnabled));
@@ -579,6 +585,22 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             {
                 microscopeManager.WriteToMicroscope -= MicroscopeManager_WriteToMicroscope;
             }
+
+            if (microscope != null)
+            {
+                microscope.InstrumentModeChanged -= OnInstrumentModeChanged;
+            }
+
+            if (autoFunctionsDefaultTemplatesModel != null)
+            {
+                autoFunctionsDefaultTemplatesModel.SelectedDefaultAutoFunctionTemplatesChanged -= AutoFunctionsDefaultTemplatesModel_OnSelectedTemplatesChanged;
+            }
+
+            gridDetectionService.GridTileLayersChanged -= OnStateChanged;
+            jobDirector.CurrentJobChanged -= JobDirector_CurrentJobChanged;
+            jobDirector.QueuedJobsChanged -= JobDirector_QueuedJobsChanged;
+            jobDirector.StateChanged -= JobDirector_StateChanged;
+            systemLockService.IsLockedChanged -= OnStateChanged;
 
             interpolation?.HideFpInterpolation(viewerObjectsService);
 

@@ -56,6 +56,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
+                if (tileLayer == null)
+                {
+                    return null;
+                }
+
                 var width = TilingMath.GetTotalSize(tileLayer.Columns, tileLayer.TileHfw.ToRendarioType(), new Percentage((double)tileLayer.HorizontalOverlap * 100));
                 
                 var vfw = tileLayer.TileVfw.ToRendarioType();

@@ -44,6 +44,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 		private readonly IDialogFactoryService dialogFactoryService;
 		private readonly ITemMicroscopeManager microscopeManager;
 		private readonly IJobDirector jobDirector;
+		private readonly IMicroscope microscope;
+		private readonly IGridDetectionService gridDetectionService;
 		private readonly ITileSetModelStem tileSetModelStem;
 		private readonly IInstrumentConfigurationModel instrumentConfigurationModel;
 		private readonly IBackgroundRunnable backgroundTask;
@@ -83,6 +85,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			this.tileSetModelStem = tileSetModelStem;
 			this.tileSetTemplatesService = tileSetTemplatesService;
 
+			this.microscope = microscope;
 			if (microscope != null)
 				microscope.InstrumentModeChanged += OnInstrumentModeChanged;
 			this.instrumentConfigurationModel = instrumentConfigurationModel;
@@ -121,7 +124,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
 			#region gridDetectionService
 
-			gridDetectionService.GridTileLayersChanged += (o, e) => { UpdateState(); };
+			this.gridDetectionService = gridDetectionService;
+			gridDetectionService.GridTileLayersChanged += OnGridTileLayersChanged;
 			GridMaskSelectionVm = new GridMaskViewModel(gridDetectionService, layersManagerService);
 
 			#endregion
@@ -268,6 +272,17 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			{
 				if (microscopeManager != null)
 					microscopeManager.WriteToMicroscope -= MicroscopeManager_WriteToMicroscope;
+				if (microscope != null)
+					microscope.InstrumentModeChanged -= OnInstrumentModeChanged;
+				if (autoFunctionsDefaultTemplatesModel != null)
+					autoFunctionsDefaultTemplatesModel.SelectedDefaultAutoFunctionTemplatesChanged -=
+						AutoFunctionsDefaultTemplatesModel_OnSelectedTemplatesChanged;
+				if (CurrentTileLayer.IsAnalyticsAvailable())
+					CurrentTileLayer.GetAnalyticsDataset().IsAcquisitionEnabledChanged -= OnIsResolutionSelectionEnabledChanged;
+				gridDetectionService.GridTileLayersChanged -= OnGridTileLayersChanged;
+				jobDirector.CurrentJobChanged -= JobDirector_CurrentJobChanged;
+				jobDirector.QueuedJobsChanged -= JobDirector_QueuedJobsChanged;
+				jobDirector.StateChanged -= JobDirector_StateChanged;
 
 				if (interpolation != null)
 					interpolation.HideFpInterpolation(viewerObjectsService);
@@ -469,7 +484,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			}
 			set
 			{
-				tileSetModelStem.StageZ = value.RawValue;
+				tileSetModelStem.StageZ = value?.RawValue;
 				OnPropertyChanged(nameof(StageZ));
 			}
 		}
@@ -502,7 +517,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
 		public bool IsAutoEucentricUsed => IsAutoFunctionUsed(AutoFunctionType.AutoEucentric);
 
-		public bool IsOptiStemUsed => IsAutoFunctionUsed(AutoFunctionType.OptiStem);
+		public bool IsOptiStemUsed => TemConfiguration.Current.EnableOptiStem && IsAutoFunctionUsed(AutoFunctionType.OptiStem);
 
 		private bool IsAutoFunctionUsed(AutoFunctionType autoFunctionType)
 		{
@@ -906,6 +921,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 		{
 			UpdateState();
 		}
+
+		private void OnGridTileLayersChanged(object sender, EventArgs e) => UpdateState();
 
 		#endregion
 

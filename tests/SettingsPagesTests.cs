@@ -184,6 +184,7 @@ namespace Tests
             };
 
             cases[value].Clear();
+            page.ImportSettings();
             Assert.Equal(message, Assert.Throws<InvalidOperationException>(cases[value].Read).Message);
             Assert.False(cases[value].ModeValid());
             Assert.False(page.IsValid);
@@ -232,6 +233,10 @@ namespace Tests
             Assert.False(page.IsTEMValid);
             Assert.True(page.IsEFTEMValid);
             Assert.False(page.IsValid);
+
+            page.ImportSettings();
+            Assert.Throws<InvalidOperationException>(() => page.DwellTime);
+            Assert.False(page.IsSTEMValid);
         }
     }
 }

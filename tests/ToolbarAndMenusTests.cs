@@ -135,6 +135,7 @@ namespace Tests
         public void EucentricStopsWhenStoppedOrWhenClosedValvesStayClosed()
         {
             var toolbar = host.Toolbar();
+            toolbar.StopEucentricCommand.Execute(null);
             host.Microscope.AutoEucentricFailure = "not reached";
             host.Microscope.AutoEucentricTemEftemExecutionStatusChanged += (_, e) =>
             {
@@ -227,6 +228,10 @@ namespace Tests
             ((AcquisitionTem)host.Microscope.AcquisitionEftem).CurrentCamera = "BioQuantum";
             menu.ApplyMicroscopeSettingsToGridCommand.Execute(null);
             Assert.Equal("BioQuantum", ((AcquisitionParametersTem)host.TileLayers.GetTileLayerParametersWithMode(fresh).Item1).CameraName);
+            var readOnly = new TileLayer(2, 2) { Permissions = Maps.Plugins.DataTypes.LayerPermission.Show };
+            host.TileLayers.Add(readOnly, InstrumentMode.Eftem, new AcquisitionParametersTem());
+            host.Selection.SelectLayer(readOnly);
+            Assert.False(menu.CanApplyMicroscopeSettingsToGrid);
 
             host.Microscope.IsConnected = false;
             Assert.False(menu.CanApplyGridSettingsToMicroscope);

@@ -94,11 +94,11 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
 		public void ImportSettings()
 		{
-			dwellTime = new Dwell(temAppSettings.SnapshotStemAcquisitionParameters.DwellTime.Value, TimeUnit.Seconds);
-			exposureTime = new Dwell(temAppSettings.SnapshotAcquisitionParameters.ExposureTime.Value, TimeUnit.Seconds);
-			exposureTimeEftem = new Dwell(temAppSettings.SnapshotEftemAcquisitionParameters.ExposureTime.Value, TimeUnit.Seconds);
+			dwellTime = new Dwell(temAppSettings.SnapshotStemAcquisitionParameters.DwellTime.GetValueOrDefault(), TimeUnit.Seconds);
+			exposureTime = new Dwell(temAppSettings.SnapshotAcquisitionParameters.ExposureTime.GetValueOrDefault(), TimeUnit.Seconds);
+			exposureTimeEftem = new Dwell(temAppSettings.SnapshotEftemAcquisitionParameters.ExposureTime.GetValueOrDefault(), TimeUnit.Seconds);
 			selectedStemDetector = temAppSettings.SnapshotStemAcquisitionParameters.StemDetectorName;
-			selectedScanResolutionStem = new ScanResolutionDisplay(temAppSettings.SnapshotStemAcquisitionParameters.Resolution.Value);
+			selectedScanResolutionStem = new ScanResolutionDisplay(temAppSettings.SnapshotStemAcquisitionParameters.Resolution.GetValueOrDefault());
 
 			isSTEMValid = true;
 			isTEMValid = true;
@@ -228,7 +228,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 		{
 			get
 			{
-				if (microscope != null && microscope.IsStemModeAvailable)
+				if (microscope != null && microscope.IsStemModeAvailable && microscope.AcquisitionStem != null)
 				{
 					return microscope.AcquisitionStem.CurrentAvailableStemDetectorNames;
 				}

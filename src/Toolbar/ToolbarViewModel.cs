@@ -178,13 +178,23 @@ public class ToolbarViewModel : ViewModelBase
     private void RunEucentric()
     {
         autoFunctionsDefaultTemplatesModel.Load();
+        cancellationTokenSource?.Dispose();
+        cancellationTokenSource = new CancellationTokenSource();
         Task.Run(
             () =>
             {
                 using (systemLockService.Lock(instrumentLockKey))
                 {
-                    cancellationTokenSource = new CancellationTokenSource();
-                    IAutoFunctionTaskResult taskResult = PerformEucentric(microscope.InstrumentMode);
+                    IAutoFunctionTaskResult taskResult;
+                    try
+                    {
+                        taskResult = PerformEucentric(microscope.InstrumentMode);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(this, "Eucentric height failed", ex);
+                        taskResult = new AutoFunctionTaskResult(TaskState.Failed, ex.Message);
+                    }
 
                     if (taskResult.State == TaskState.Completed ||
                         taskResult.State == TaskState.Canceled ||
@@ -244,10 +254,9 @@ public class ToolbarViewModel : ViewModelBase
 
     private void StopEucentric()
     {
-        if (!cancellationTokenSource.IsCancellationRequested)
+        if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested)
         {
             cancellationTokenSource.Cancel();
-            cancellationTokenSource.Dispose();
         }
     }
 

@@ -13,6 +13,7 @@ namespace Maps.Plugins.DataTypes
     {
         None = 0,
         Show = 1,
+        Modify = 2,
     }
 }
 
@@ -81,7 +82,7 @@ namespace Maps.Plugins.Interfaces
 
         public string DisplayName { get; set; } = "Layer";
 
-        public LayerPermission Permissions { get; set; } = LayerPermission.Show;
+        public LayerPermission Permissions { get; set; } = LayerPermission.Show | LayerPermission.Modify;
 
         public bool Visible { get; set; } = true;
     }

@@ -51,7 +51,7 @@ namespace Maps.Plugins.ViewModels
         public ITileLayer CurrentTileLayer { get; }
 
         /// <summary>Gets whether the tile layer may be changed.</summary>
-        public bool IsEditable => CurrentTileLayer != null && CurrentTileLayer.Permissions.HasFlag(LayerPermission.Show);
+        public bool IsEditable => CurrentTileLayer != null && CurrentTileLayer.Permissions.HasFlag(LayerPermission.Modify);
 
         /// <summary>Gets whether the acquisition parameters may be changed: not once tiles are acquired.</summary>
         public bool CanEditAcquisitionParameters => IsEditable && !CurrentTileLayer.HasAcquiredTiles;

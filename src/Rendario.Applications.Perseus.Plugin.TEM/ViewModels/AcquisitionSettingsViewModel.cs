@@ -265,14 +265,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         public void ImportSettings()
         {
             dwellTime = new Dwell(
-                temAppSettings.SnapshotStemAcquisitionParameters.DwellTime.Value, TimeUnit.Seconds);
+                temAppSettings.SnapshotStemAcquisitionParameters.DwellTime.GetValueOrDefault(), TimeUnit.Seconds);
             exposureTime = new Dwell(
-                temAppSettings.SnapshotAcquisitionParameters.ExposureTime.Value, TimeUnit.Seconds);
+                temAppSettings.SnapshotAcquisitionParameters.ExposureTime.GetValueOrDefault(), TimeUnit.Seconds);
             exposureTimeEftem = new Dwell(
-                temAppSettings.SnapshotEftemAcquisitionParameters.ExposureTime.Value, TimeUnit.Seconds);
+                temAppSettings.SnapshotEftemAcquisitionParameters.ExposureTime.GetValueOrDefault(), TimeUnit.Seconds);
             selectedStemDetector = temAppSettings.SnapshotStemAcquisitionParameters.DefaultStemDetectorName;
             selectedScanResolutionStem = new ScanResolutionDisplay(
-                temAppSettings.SnapshotStemAcquisitionParameters.Resolution.Value);
+                temAppSettings.SnapshotStemAcquisitionParameters.Resolution.GetValueOrDefault());
 
             AutoEucentricParametersTem = new AutoEucentricParameters(
                 temAppSettings.DefaultAutoEucentricParametersTem);
@@ -601,7 +601,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
-                if (microscope != null && microscope.IsModeSupported(InstrumentMode.STEM))
+                if (microscope != null && microscope.IsModeSupported(InstrumentMode.STEM) && microscope.AcquisitionStem != null)
                 {
                     return microscope.AcquisitionStem.CurrentAvailableStemDetectorNames;
                 }

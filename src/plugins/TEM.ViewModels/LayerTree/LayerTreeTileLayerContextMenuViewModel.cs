@@ -98,7 +98,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 bool layerIsTileLayer = (selectionService.CurrentLayer is ITileLayer);
                 ITileLayer tileLayer = selectionService.CurrentLayer as ITileLayer;
                 bool layerOwnedByPlugin = layerIsTileLayer && (tileLayerManager.CanServe(tileLayer));
-                bool layerAllowsChanges = layerIsTileLayer && (selectionService.CurrentLayer.Permissions.HasFlag(LayerPermission.Show));
+                bool layerAllowsChanges = layerIsTileLayer && (selectionService.CurrentLayer.Permissions.HasFlag(LayerPermission.Modify));
 
 
                 CanApplyGridSettingsToMicroscope = canServe && layerOwnedByPlugin && layerAllowsChanges;

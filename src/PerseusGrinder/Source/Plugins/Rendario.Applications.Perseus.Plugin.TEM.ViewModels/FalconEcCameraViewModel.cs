@@ -18,6 +18,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             base.OnCameraChanged(sender, e);
             OnPropertyChanged("ElectronCounting");
             OnPropertyChanged("AlignIntegratedImage");
+            OnPropertyChanged("IsAlignIntegratedImageVisible");
         }
 
         public bool ElectronCounting

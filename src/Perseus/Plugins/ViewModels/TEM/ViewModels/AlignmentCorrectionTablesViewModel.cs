@@ -68,7 +68,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             this.ImportCommand = new MapsCommand(
                 _ => this.Import(),
                 () => this.IsValid,
-                nameof(this.ExportCommand));
+                nameof(this.ImportCommand));
 
             this.CancelCommand = new MapsCommand(
                 _ => this.CancelChanges(),

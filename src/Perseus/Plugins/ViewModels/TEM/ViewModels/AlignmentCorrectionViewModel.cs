@@ -198,7 +198,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// <returns>The alignment correction.</returns>
         public AlignmentCorrection GetAlignmentCorrection()
         {
-            if (this.ShiftX == null || this.ShiftY == null || this.Rotation == null)
+            if (string.IsNullOrEmpty(this.ShiftX) || string.IsNullOrEmpty(this.ShiftY) || string.IsNullOrEmpty(this.Rotation))
             {
                 throw new Exception(Properties.Resources.AlignmentCorrectionViewModel_GetAlignmentCorrection_InvalidField);
             }

@@ -28,11 +28,12 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             this.UnderlyingModel = model;
 
-            Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;        // Data is saved in invariant culture, therefore we need this culture when we set the values
-
-            // Make a modifiable copy of the model data
-            this.WorkingModel = model.Clone();
-            this.UpdateAlignmentCorrectionObservable();
+            using (Maps.Common.Utils.CultureBlock.UseInvariantCulture())        // Data is saved in invariant culture, therefore we need this culture when we set the values
+            {
+                // Make a modifiable copy of the model data
+                this.WorkingModel = model.Clone();
+                this.UpdateAlignmentCorrectionObservable();
+            }
 
             this.ValidateChangesCommand = new MapsCommand(
                 _ => this.ValidateChanges(),

@@ -134,6 +134,8 @@ namespace Tests
             Assert.Equal(new ScanResolution(2048, 2048), settings.SnapshotStemAcquisitionParameters.Resolution);
             Assert.Equal("BF", settings.SnapshotStemAcquisitionParameters.StemDetectorName);
             Assert.Equal(FocusAdjustmentMethod.SigmaBased, settings.DefaultAutoFocusParametersTem.FocusMethod);
+            page.AutoFocusParametersTem.FocusMethod = FocusAdjustmentMethod.AxialProjection;
+            Assert.Equal(FocusAdjustmentMethod.SigmaBased, settings.DefaultAutoFocusParametersTem.FocusMethod);
             Assert.Null(templates.GetSavedTemplates(InstrumentMode.Tem).AutoFocusTemplateSettings);
             Assert.Equal(stemTemplate.Guid, templates.GetSavedTemplates(InstrumentMode.Stem).AutoEucentricTemplateSettings.Guid);
         }

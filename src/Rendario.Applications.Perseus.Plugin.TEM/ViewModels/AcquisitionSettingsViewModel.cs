@@ -195,12 +195,12 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             temAppSettings.SnapshotStemAcquisitionParameters.Resolution = SelectedScanResolutionStem.Resolution;
             temAppSettings.SnapshotStemAcquisitionParameters.DefaultStemDetectorName = SelectedStemDetector;
 
-            temAppSettings.DefaultAutoEucentricParametersTem = AutoEucentricParametersTem;
-            temAppSettings.DefaultAutoEucentricParametersEftem = AutoEucentricParametersEftem;
-            temAppSettings.DefaultAutoEucentricParametersStem = AutoEucentricParametersStem;
-            temAppSettings.DefaultAutoFocusParametersTem = AutoFocusParametersTem;
-            temAppSettings.DefaultAutoFocusParametersEftem = AutoFocusParametersEftem;
-            temAppSettings.DefaultAutoFocusParametersStem = AutoFocusParametersStem;
+            temAppSettings.DefaultAutoEucentricParametersTem = new AutoEucentricParameters(AutoEucentricParametersTem);
+            temAppSettings.DefaultAutoEucentricParametersEftem = new AutoEucentricParameters(AutoEucentricParametersEftem);
+            temAppSettings.DefaultAutoEucentricParametersStem = new AutoEucentricParameters(AutoEucentricParametersStem);
+            temAppSettings.DefaultAutoFocusParametersTem = new AutoFocusParameters(AutoFocusParametersTem);
+            temAppSettings.DefaultAutoFocusParametersEftem = new AutoFocusParameters(AutoFocusParametersEftem);
+            temAppSettings.DefaultAutoFocusParametersStem = new AutoFocusParametersStem(AutoFocusParametersStem);
             IsDirty = false;
 
             SaveChanges();

@@ -4,7 +4,6 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
     using System.Collections.ObjectModel;
     using System.ComponentModel;
     using System.Linq;
-    using System.Threading;
     using Rendario.Applications.Perseus.Plugin.TEM.Manager;
     using Maps.Plugins.Interfaces;
     using Maps.Plugins.ViewModels;

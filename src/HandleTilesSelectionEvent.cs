@@ -1,11 +1,19 @@
+using Rendario.Applications.Perseus.Plugin.TEM.Manager;
 using Rendario.Applications.Perseus.Plugin.TEM.Manager.AutoFunctions;
+
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 {
-    public enum TilesSelectionRequest
+    public class HandleTilesSelectionEvent
     {
-        StartTilesSelection,
-        RefreshTileSelection,
-        FinishTileSelection,
+        public IAutoFunction AutoFunction { get; }
+
+        public TilesSelectionRequest Request { get; }
+
+        public HandleTilesSelectionEvent(IAutoFunction autoFunction, TilesSelectionRequest request)
+        {
+            this.AutoFunction = autoFunction;
+            this.Request = request;
+        }
     }
 }

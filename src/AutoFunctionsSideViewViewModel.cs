@@ -18,7 +18,7 @@ using Rendario.Applications.Perseus.Plugin.TEM.Manager.MicroscopeAbstraction;
 using Rendario.Applications.Perseus.Plugin.TEM.ViewModels.Properties;
 using Rendario.Imaging.Wpf;
 using Rendario.SharedObjects;
-using Rendario.Common.StageLocationBundle.Annotations;
+using JetBrains.Annotations;
 
 namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 {

@@ -87,11 +87,3 @@ namespace Rendario.Applications.Common.Services
         });
     }
 }
-
-namespace Rendario.Common.StageLocationBundle.Annotations
-{
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class NotNullAttribute : Attribute
-    {
-    }
-}

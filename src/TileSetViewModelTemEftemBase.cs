@@ -346,10 +346,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                     throw new InvalidOperationException(
                         Resources.TileSetViewModelTemEftem_Magnification_MagnificationModeRequired);
                 }
-                var selectedMag = tileSetModel.AvailableMagnifications
+                return tileSetModel.AvailableMagnifications
                     .FirstOrDefault(temMag => temMag.Equals(tileSetModel.MagnificationMode.Value, tileSetModel.Magnification.Value))
                         ?? new MagnificationTem(-1, tileSetModel.Magnification.Value, tileSetModel.MagnificationMode.Value);
-                return selectedMag;
             }
             set { tileSetModel.SetMagnification(value.MagnificationMode, value.MagnificationValue); }
         }

@@ -93,7 +93,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             this.tileSetModel.ExposureTimeChanged += OnExposureTimeChanged;
             this.tileSetModel.OpticsParametersChanged += OnOpticsParametersChanged;
             this.tileSetModel.FocusingParametersChanged += OnFocusingParametersChanged;
-            ((ITemTileSetModel)this.tileSetModel).DigitalCorrectionEnabledChanged += OnDigitalCorrectionChanged;
+            this.tileSetModel.DigitalCorrectionEnabledChanged += OnDigitalCorrectionChanged;
             this.microscope = microscope;
             if (microscope != null)
             {
@@ -306,7 +306,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// </summary>
         public SizeLength TotalArea
         {
-            get { return new SizeLength(TotalHfw, ((ITemTileSetModel)tileSetModel).TotalVfw.ToRendarioType()); }
+            get { return new SizeLength(TotalHfw, tileSetModel.TotalVfw.ToRendarioType()); }
         }
 
         public CameraViewModel SelectedCamera
@@ -364,7 +364,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         public Length TilePixelSize
         {
-            get { return new Length(((ITemTileSetModel)tileSetModel).PixelSize, LinearUnit.Meters); }
+            get { return new Length(tileSetModel.PixelSize, LinearUnit.Meters); }
         }
 
         public double? Intensity
@@ -443,7 +443,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         }
 
         public IEnumerable<ScanResolutionDisplay> AvailableResolutions =>
-            ((ITemTileSetModel)tileSetModel).AvailableResolutions.Select(res => new ScanResolutionDisplay(res));
+            tileSetModel.AvailableResolutions.Select(res => new ScanResolutionDisplay(res));
 
         public bool IsAutoFocusUsed
         {
@@ -544,18 +544,18 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
-                if (((ITemTileSetModel)tileSetModel).DigitalCorrectionEnabled == null)
+                if (tileSetModel.DigitalCorrectionEnabled == null)
                 {
                     throw new InvalidOperationException(
                         Resources.TileSetViewModelTemEftem_ImageCorrectionEnabled_DigitalCorrectionEnabledRequired);
                 }
-                return ((ITemTileSetModel)tileSetModel).DigitalCorrectionEnabled.Value;
+                return tileSetModel.DigitalCorrectionEnabled.Value;
             }
             set
             {
-                if (((ITemTileSetModel)tileSetModel).DigitalCorrectionEnabled != value)
+                if (tileSetModel.DigitalCorrectionEnabled != value)
                 {
-                    ((ITemTileSetModel)tileSetModel).DigitalCorrectionEnabled = value;
+                    tileSetModel.DigitalCorrectionEnabled = value;
                 }
             }
         }
@@ -564,17 +564,17 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
-                if (((ITemTileSetModel)tileSetModel).TilingCorrectionEnabled == null)
+                if (tileSetModel.TilingCorrectionEnabled == null)
                 {
                     throw new InvalidOperationException();
                 }
-                return ((ITemTileSetModel)tileSetModel).TilingCorrectionEnabled.Value;
+                return tileSetModel.TilingCorrectionEnabled.Value;
             }
             set
             {
-                if (((ITemTileSetModel)tileSetModel).TilingCorrectionEnabled != value)
+                if (tileSetModel.TilingCorrectionEnabled != value)
                 {
-                    ((ITemTileSetModel)tileSetModel).TilingCorrectionEnabled = value;
+                    tileSetModel.TilingCorrectionEnabled = value;
                 }
             }
         }

@@ -259,7 +259,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         public bool StageZParameterEnabled
         {
-            get { return tileSetModel.FocusMethod == FocusMethod.FixedFocusAndStageZ || tileSetModel.FocusMethod == FocusMethod.InterpolatedFocusAndStageZ || (tileSetModel.FocusMethod == FocusMethod.SharpnessMetric && tileSetModel.AutoFocusFocusMethod != default(FocusAdjustmentMethod)); }
+            get { return tileSetModel.FocusMethod == FocusMethod.FixedFocusAndStageZ || tileSetModel.FocusMethod == FocusMethod.InterpolatedFocusAndStageZ || (tileSetModel.FocusMethod == FocusMethod.SharpnessMetric && tileSetModel.AutoFocusFocusMethod != FocusAdjustmentMethod.Defocus); }
         }
 
         public bool FocusPoint1Set

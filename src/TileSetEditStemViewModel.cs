@@ -624,8 +624,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             get
             {
                 ScanResolution res = this.acqParams.Resolution;
-                var pixelSize = this.TileHfw / res.Width;
-                return pixelSize;
+                return this.TileHfw / res.Width;
             }
         }
 
@@ -848,8 +847,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                     && !systemLockService.IsLocked
                     && !TemBackgroundTask.IsAcquistionJobRunning(this.jobDirector);
 
-                bool val = tileLayerManager.CanBeAcquired(this.CurrentTileLayer, out reason) && connectedButNotJobRunning;
-                this.AcquireEnabled = val;
+                this.AcquireEnabled = tileLayerManager.CanBeAcquired(this.CurrentTileLayer, out reason) && connectedButNotJobRunning;
                 this.AcquireButtonToolTip = string.Empty;
                 if (!this.AcquireEnabled)
                 {
@@ -911,12 +909,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         /// </summary>
         private TemTileSetAcquistionJob FindJob()
         {
-            Rendario.Applications.Perseus.Plugin.TEM.Manager.TemTileSetAcquistionJob job = jobDirector.QueuedJobs.OfType<TemTileSetAcquistionJob>().FirstOrDefault<TemTileSetAcquistionJob>(
-                delegate(TemTileSetAcquistionJob j)
-                {
-                    return j.TileLayerGuid == CurrentTileLayer.Guid;
-                });
-            return job;
+            return jobDirector.QueuedJobs.OfType<TemTileSetAcquistionJob>().FirstOrDefault(
+                j => j.TileLayerGuid == CurrentTileLayer.Guid);
         }
         #endregion
     }

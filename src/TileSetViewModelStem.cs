@@ -1125,14 +1125,14 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			return false;
 		}
 
-		private void OnAutoEucentricCustomTemplateChanged(object o, AutoFunctionTemplateChangedEventArgs e)
+		private void OnAutoEucentricCustomTemplateChanged(object sender, AutoFunctionTemplateChangedEventArgs e)
 		{
 			tileSetModelStem.AutoFunctionsContainer.AutoFunctionTemplatesSettings.AutoEucentricTemplateSettings =
 				e.AutoFunctionTemplateSettings;
 			UpdateState();
 		}
 
-		private void OnAutoFocusCustomTemplateChanged(object o, AutoFunctionTemplateChangedEventArgs e)
+		private void OnAutoFocusCustomTemplateChanged(object sender, AutoFunctionTemplateChangedEventArgs e)
 		{
 			tileSetModelStem.AutoFunctionsContainer.AutoFunctionTemplatesSettings.AutoFocusTemplateSettings =
 				e.AutoFunctionTemplateSettings;

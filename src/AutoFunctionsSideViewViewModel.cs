@@ -342,10 +342,9 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 return;
             }
 
-            var firstPoint = Points.First()
+            var firstPoint = Points.First();
 
             // Min and max are set first to the line intersection
-            ;
             minY = firstPoint.Y < horizontalLineLocation ? firstPoint.Y : horizontalLineLocation;
             maxY = firstPoint.Y > horizontalLineLocation ? firstPoint.Y : horizontalLineLocation;
             maxX = firstPoint.X;

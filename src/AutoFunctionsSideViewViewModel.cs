@@ -285,10 +285,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             {
                 autoFocusStemImageSource = value;
 
-                dispatcherService.Invoke((System.Action)(() =>
+                dispatcherService.Invoke(() =>
                 {
                     OnPropertyChanged(nameof(AutoFocusStemImageSource));
-                }));
+                });
             }
         }
 
@@ -309,13 +309,13 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             if (e.Image != null)
             {
-                dispatcherService.Invoke((System.Action)(() =>
+                dispatcherService.Invoke(() =>
                 {
                     var renderer = RenderImage(e.Image);
                     var histogram = e.Image.Statistics.Histogram;
                     CalculateLevels(AutoLevelsOption.Default, renderer, histogram);
                     AutoFocusStemImageSource = renderer.Image;
-                }));
+                });
             }
         }
 
@@ -443,7 +443,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         private void ShowAutoFocusTemImage(MicroscopeImage microscopeImage, string description, int[] histogram)
         {
-            dispatcherService.Invoke((System.Action)(() =>
+            dispatcherService.Invoke(() =>
             {
                 var renderer = RenderImage(microscopeImage);
 
@@ -475,7 +475,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                                                                                                                     CrossCorrelationImageDataModel.MicroscopeImage);
                         break;
                 }
-            }));
+            });
         }
 
         private void ResetAutoFocusTemImages()
@@ -523,10 +523,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             {
                 positiveTiltImageSource = value;
 
-                dispatcherService.Invoke((System.Action)(() =>
+                dispatcherService.Invoke(() =>
                 {
                     OnPropertyChanged(nameof(PositiveTiltImageSource));
-                }));
+                });
             }
         }
 
@@ -540,10 +540,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             {
                 negativeTiltImageSource = value;
 
-                dispatcherService.Invoke((System.Action)(() =>
+                dispatcherService.Invoke(() =>
                 {
                     OnPropertyChanged(nameof(NegativeTiltImageSource));
-                }));
+                });
             }
         }
 
@@ -557,10 +557,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
             {
                 crossCorrelationImageSource = value;
 
-                dispatcherService.Invoke((System.Action)(() =>
+                dispatcherService.Invoke(() =>
                 {
                     OnPropertyChanged(nameof(CrossCorrelationImageSource));
-                }));
+                });
             }
         }
 
@@ -635,7 +635,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         private void ShowAutoEucentricImage(MicroscopeImage microscopeImage, string description, int[] histogram)
         {
-            dispatcherService.Invoke((System.Action)(() =>
+            dispatcherService.Invoke(() =>
             {
                 var renderer = RenderImage(microscopeImage);
                 var stageAngle = Math.Round(microscopeImage.MicroscopeData.Stage.Position.A.ToDegrees(), 2);
@@ -667,7 +667,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                                                                                                                     CrossCorrelationImageDataModel.MicroscopeImage);
                         break;
                 }
-            }));
+            });
         }
 
         private void ResetAutoEucentricImages()

@@ -391,8 +391,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             MinY = 0;
             MaxY = HorizontalLineLocation + 1;
-            MinX = 0;
-            MaxX = 1;
+            MinX = DefaultMinX;
+            MaxX = DefaultMaxX;
         }
         #endregion
 

@@ -110,8 +110,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 Rendario.Types.Length totalVfw = (double)this.Rows * CurrentTileLayer.TileVfw.ToRendarioType() -
                     (CurrentTileLayer.VerticalOverlap * (this.Rows - 1) * CurrentTileLayer.TileVfw.ToRendarioType());
 
-                SizeLength totalSize = new SizeLength(this.TotalHfw, totalVfw);
-                return totalSize;
+                return new SizeLength(this.TotalHfw, totalVfw);
             }
         }
 
@@ -232,8 +231,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get
             {
-                IEnumerable<uint> sizes = this.microscopeManager.AvailableSpotSizes;
-                return sizes;
+                return this.microscopeManager.AvailableSpotSizes;
             }
         }
 
@@ -278,8 +276,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
         {
             get 
             {
-                IEnumerable<TemMagnification> mags = microscopeManager.GetMagnificationsForCamera(this.SelectedCameraName);
-                return mags;
+                return microscopeManager.GetMagnificationsForCamera(this.SelectedCameraName);
             }
         }
         
@@ -290,8 +287,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                 ITileLayer currentTileLayer = this.CurrentTileLayer;
                 TemAcquisitionParameters acqParams = tileLayerManager.TileLayerDataCache.GetParameters(currentTileLayer);                
                 ScanResolution resolution = acqParams.Resolution;
-                Rendario.Types.Length pixelSize = TileHfw / (double)resolution.Width;
-                return pixelSize;
+                return TileHfw / (double)resolution.Width;
             }            
         }
 
@@ -769,9 +765,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         private TemTileSetAcquistionJob FindJob()
         {
-            TemTileSetAcquistionJob queuedJob = jobDirector.QueuedJobs.
+            return jobDirector.QueuedJobs.
                 OfType<TemTileSetAcquistionJob>().FirstOrDefault(j => j.TileLayerGuid == CurrentTileLayer.Guid);
-            return queuedJob;
         }
 
         #endregion // Private methods

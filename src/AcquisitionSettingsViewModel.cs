@@ -86,20 +86,17 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
         private void UpdateAutoFunctionTemplates()
         {
-            AutoFunctionTemplateSettings noneTemplateTem;
-            AutoFunctionTemplateSettings noneTemplateEftem;
-            AutoFunctionTemplateSettings noneTemplateStem;
-            noneTemplateTem = new AutoFunctionTemplateSettings(
+            AutoFunctionTemplateSettings noneTemplateTem = new AutoFunctionTemplateSettings(
                 "None (TEM)",
                 Guid.Empty,
                 InstrumentMode.TEM,
                 null);
-            noneTemplateEftem = new AutoFunctionTemplateSettings(
+            AutoFunctionTemplateSettings noneTemplateEftem = new AutoFunctionTemplateSettings(
                 "None (EFTEM)",
                 Guid.Empty,
                 InstrumentMode.EFTEM,
                 null);
-            noneTemplateStem = new AutoFunctionTemplateSettings(
+            AutoFunctionTemplateSettings noneTemplateStem = new AutoFunctionTemplateSettings(
                 "None (STEM)",
                 Guid.Empty,
                 InstrumentMode.STEM,

@@ -241,10 +241,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels.AutoFunctions
             var numNames = SelectedTileLists
                 .Where(item => item.Name.StartsWith(baseName))
                 .Select(item => item.Name.Substring(baseName.Length));
-            var existedInds = ParseNumbers(numNames).ToList().OrderBy(x => x).ToList();
+            var existingInds = ParseNumbers(numNames).ToList().OrderBy(x => x).ToList();
 
             int newInd = 1;
-            while (existedInds.Contains(newInd))
+            while (existingInds.Contains(newInd))
             {
                 newInd++;
             }

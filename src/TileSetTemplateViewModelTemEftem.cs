@@ -154,7 +154,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                     return null;
                 }
 
-                var width = Maps.Common.TilingMath.StagePositioning.GetTotalSize(tileLayer.Columns, tileLayer.TileHfw.ToRendarioType(), new Percentage((double)tileLayer.HorizontalOverlap * 100));
+                var width = Maps.Common.TilingMath.StagePositioning.GetTotalSize(tileLayer.Columns, tileLayer.TileHfw.ToRendarioType(), new Percentage(tileLayer.HorizontalOverlap * 100));
                 
                 var vfw= tileLayer.TileVfw.ToRendarioType();
                 var height = tileLayer.Rows * vfw - (tileLayer.VerticalOverlap * (tileLayer.Rows - 1) * vfw);

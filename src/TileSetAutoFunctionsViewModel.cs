@@ -76,7 +76,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
                                                   nameof(OpenSettingsCommand),
                                                   false);
             AutoFunctionsSettingsValid = true;
-            ListOfAutoFunctionVMs.CollectionChanged += ListOfAutoFunctionVMs_CollectionChanged; ;
+            ListOfAutoFunctionVMs.CollectionChanged += ListOfAutoFunctionVMs_CollectionChanged;
         }
 
         public void Handle(OpenSettingsEvent message)

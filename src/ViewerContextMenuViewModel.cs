@@ -150,8 +150,8 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 			var isTileLayer = (selectionService.CurrentLayer as ITileLayer) != null;
 			var tileLayer = selectionService.CurrentLayer as ITileLayer;
 
-			var serveAble = isTileLayer && tileLayerManager.CanServe(tileLayer);
-			RotateViewerToTileSetVisible = serveAble;
+			var canServe = isTileLayer && tileLayerManager.CanServe(tileLayer);
+			RotateViewerToTileSetVisible = canServe;
 		}
 
 		/// <summary>
@@ -271,10 +271,10 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 							tileLayerManager
 						);
 
-						var originaParameter = stemTileLayerDataCache.GetParameters(tileLayer);
+						var originalParameter = stemTileLayerDataCache.GetParameters(tileLayer);
 						var parameter = stemTileLayerDataCache.GetOrCreateParameters(layer);
 
-						parameter.CopyFrom(originaParameter);
+						parameter.CopyFrom(originalParameter);
 						parameter.ScanFieldOfView = layer.TileHfw.Meters;
 						for (var row = 0; row < layer.Rows; row++)
 						{

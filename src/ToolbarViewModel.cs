@@ -248,8 +248,7 @@ public class ToolbarViewModel : ViewModelBase
         AutoFunctionsPerformer performer =
             new AutoFunctionsPerformer(strategy, notificationsService, notificationPipeline, null);
 
-        IAutoFunctionTaskResult eucentricResult = performer.PerformAutoEucentricAtCurrentPosition(cancellationTokenSource.Token);
-        return eucentricResult;
+        return performer.PerformAutoEucentricAtCurrentPosition(cancellationTokenSource.Token);
     }
 
     private void StopEucentric()

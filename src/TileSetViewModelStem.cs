@@ -643,7 +643,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 
 		#endregion
 
-		#region Interpoalted autofocus functions
+		#region Interpolated autofocus functions
 
 		/// <summary>
 		/// Command to toggle the setting of focus point one
@@ -770,8 +770,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 				if (focusPoint1 == null)
 					return false;
 
-				var _ = focusPoint1.Value.Position;
-				return true;
+				return focusPoint1.Value.Position != null;
 			}
 		}
 
@@ -783,8 +782,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 				if (focusPoint2 == null)
 					return false;
 
-				var _ = focusPoint2.Value.Position;
-				return true;
+				return focusPoint2.Value.Position != null;
 			}
 		}
 
@@ -796,8 +794,7 @@ namespace Rendario.Applications.Perseus.Plugin.TEM.ViewModels
 				if (focusPoint3 == null)
 					return false;
 
-				var _ = focusPoint3.Value.Position;
-				return true;
+				return focusPoint3.Value.Position != null;
 			}
 		}
 
